@@ -16,16 +16,17 @@ namespace Valraria.Server
     public static class ValrariaAPI
     {
         /// <summary>
-        /// The location of Valraria's API services.
+        /// The location of Valraria's API services. A setting, so that a run or a test can point it
+        /// at another server.
         /// </summary>
-        private const string API_SERVER = "https://api.valraria.com";
+        public static string API_SERVER = "https://api.valraria.com";
 
         /// <summary>
         /// Based on the doc at https://developer.valraria.com/api/authentication
         /// This endpoint is needed because the regular api endpoints don't support 
-        /// POST for now
+        /// POST for now. A setting, like API_SERVER.
         /// </summary>
-        private const string SECURE_SERVER = "https://valraria.com";
+        public static string SECURE_SERVER = "https://valraria.com";
 
         /// <summary>
         /// The default number of videos retrieved per page when displaying lists of videos, i.e. Search, My Albums, etc.
@@ -977,8 +978,8 @@ namespace Valraria.Server
         /// <returns>the pending server request</returns>
         public static ServerRequest GetUserWatchLaterVideos(ResultHandler<PagedData<VideoData>> onResult, int pageSize = 0)
         {
-            // pageSize is not passed on, so the server's default page size is used.
-            return DoPagedRequest("GetUserWatchLaterVideos", "/me/watchlater", onResult);
+            // A pageSize of 0 sends no per_page, so the server's default page size is used.
+            return DoPagedRequest("GetUserWatchLaterVideos", "/me/watchlater", onResult, new RequestArgs() { PageSize = pageSize });
         }
 
         /// <returns>the pending server request</returns>
