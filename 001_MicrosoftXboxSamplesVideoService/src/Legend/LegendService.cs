@@ -12,6 +12,7 @@ using Microsoft.Xbox.Samples.Video.Services.Sound;
 namespace Microsoft.Xbox.Samples.Video.Services.Legend
 {
     using Microsoft.Xbox.Controls;
+    using Localization = Microsoft.Xbox.Samples.Video.Common.Resources.Localization;
 
     /// <summary>
     /// Maps controller buttons to actions for the current page and keeps the on-screen button hints

@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Xbox.Samples.Video.Services.Launching;
 using System.Collections.Generic;
 
 namespace Microsoft.Xbox.Samples.Video.Services.Messages

@@ -8,5 +8,6 @@ namespace Microsoft.Xbox.Samples.Video.Services.Navigation
         ExitApp = 0,
         NavigateBack = 1,
         NavigateHome = 2,
+        BackActionNotAllowed = 3,
     }
 }

@@ -19,7 +19,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.Presence
         {
             // The injected properties are filled here, because the class is not
             // container-registered.
-            InversionOfControl.IoC.Buildup<BroadcastBrowingPresenceAction>(this);
+            Common.InversionOfControl.IoC.Buildup<BroadcastBrowingPresenceAction>(this);
         }
 
         [Inject]

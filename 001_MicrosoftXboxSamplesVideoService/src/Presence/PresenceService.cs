@@ -7,7 +7,7 @@ using Microsoft.Xbox.Samples.Video.Services.Messages;
 
 namespace Microsoft.Xbox.Samples.Video.Services.Presence
 {
-    public class PresenceService : IPresenceService
+    public class PresenceService : IPresenceService, IAppService
     {
         public static readonly string PresenceStatus = "PRESENCESTATUS";
         public static readonly string PresenceModeString = "UsageMode";

@@ -242,7 +242,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.VuiApp
                     break;
                 case NavigationItemType.ModalDialog:
                     // Dialogs that forbid going back offer no voice commands at all.
-                    if (navItem.BackActionValue != BackActionType.BackActionNotAllowed)
+                    if (navItem.BackActionValue != BackAction.BackActionNotAllowed)
                     {
                         activePrimaryCommands.Add(VuiCommands.GoBack);
                     }

@@ -8,6 +8,8 @@ namespace Microsoft.Xbox.Samples.Video.Common.Exceptions
         RetryOrExitApplication,
         ExitApplication,
         ApplicationHomeOrExitApplication,
-        GoBack
+        GoBack,
+        Retry,
+        Ok
     }
 }
