@@ -126,6 +126,28 @@ namespace Tests
         }
 
         [Fact]
+        public void TheConsoleLocaleNamesItsRegion()
+        {
+            // a fresh domain, so that Localization reads the console's settings anew
+            AppDomain domain = AppDomain.CreateDomain("console", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(ReadDanishConsole);
+                Assert.Equal("en-dk", domain.GetData("locale"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void ReadDanishConsole()
+        {
+            Microsoft.Xbox.Controls.RuntimeHelpers.ConsoleLocale = (uint)Microsoft.Xbox.Controls.RuntimeHelpers.Locale.DK;
+            AppDomain.CurrentDomain.SetData("locale", Localization.ConsoleCultureLocale);
+        }
+
+        [Fact]
         public void HelpersFormatCountsTimesAndRatings()
         {
             Assert.Equal("1 item", 1.ToFormattedItemString());

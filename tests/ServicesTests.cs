@@ -183,6 +183,7 @@ namespace Tests
                 ErrorData error = SentOf<NavigateToErrorMessage>().Single().Data;
                 Assert.Equal(ErrorOptions.Retry, error.ErrorOptionsProvided);
                 Assert.Equal("Server error", error.Title);
+                Assert.Equal("Valraria can't be reached right now. Please try again later.", error.Message);
 
                 server.FailingPathAnswers = true;
                 error.ActionOnRetry();

@@ -368,7 +368,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.Network
                         new ErrorData
                         {
                             Title = Localization.GetByLocalizationKey("ErrorPromptServerErrorTitle"),
-                            Message = Localization.GetByLocalizationKey("ErrorPromptServerErrorMessage"),
+                            Message = Localization.Format("ErrorPromptServerErrorMessage", "Valraria"),
                             ErrorOptionsProvided = ErrorOptions.Retry,
                             ActionOnRetry = RetryNetworkRequests
                         }

@@ -517,7 +517,7 @@ namespace Microsoft.Xbox.Samples.Video.Common.Resources
                 case (uint)RuntimeHelpers.Locale.CZ: 
                     return "CZ";
                 case (uint)RuntimeHelpers.Locale.DK: 
-                    return "DN";
+                    return "DK";
                 case (uint)RuntimeHelpers.Locale.FI: 
                     return "FI";
                 case (uint)RuntimeHelpers.Locale.FR: 
@@ -541,7 +541,7 @@ namespace Microsoft.Xbox.Samples.Video.Common.Resources
                 case (uint)RuntimeHelpers.Locale.KR: 
                     return "KR";
                 case (uint)RuntimeHelpers.Locale.NL: 
-                    return "NE";
+                    return "NL";
                 case (uint)RuntimeHelpers.Locale.NZ: 
                     return "NZ";
                 case (uint)RuntimeHelpers.Locale.NO: 
@@ -553,7 +553,7 @@ namespace Microsoft.Xbox.Samples.Video.Common.Resources
                 case (uint)RuntimeHelpers.Locale.SG: 
                     return "SG";
                 case (uint)RuntimeHelpers.Locale.SK: 
-                    return "SL";
+                    return "SK";
                 case (uint)RuntimeHelpers.Locale.ZA: 
                     return "ZA";
                 case (uint)RuntimeHelpers.Locale.ES: 

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Expression.Samples.Interactivity.DataHelpers;
 using Microsoft.Xbox.Samples.Video.Common.Resources;
+using Localization = Microsoft.Xbox.Samples.Video.Common.Resources.Localization;
 using System.Windows.Interactivity;
 
 namespace Microsoft.Xbox.Samples.Video.Controls.EllipsisTextBlock

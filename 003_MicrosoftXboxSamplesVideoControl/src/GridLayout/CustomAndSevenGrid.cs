@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Microsoft.Xbox.Samples.Video.Common.Helpers;
 using Microsoft.Xbox.Samples.Video.Common.Resources;
+using Localization = Microsoft.Xbox.Samples.Video.Common.Resources.Localization;
 using Microsoft.Xbox.Samples.Video.Controls.GamePad;
 using Microsoft.Xbox.Samples.Video.Services.Messages;
 

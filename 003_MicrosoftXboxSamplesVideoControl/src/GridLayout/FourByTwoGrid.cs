@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using Microsoft.Xbox.Samples.Video.Common.Helpers;
 using Microsoft.Xbox.Samples.Video.Common.Resources;
+using Localization = Microsoft.Xbox.Samples.Video.Common.Resources.Localization;
 using Microsoft.Xbox.Samples.Video.Controls.GamePad;
 using Microsoft.Xbox.Samples.Video.Services.Messages;
 using Buttons = System.Windows.Controls.Button;

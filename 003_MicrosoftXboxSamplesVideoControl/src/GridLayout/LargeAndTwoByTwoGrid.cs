@@ -1,6 +1,7 @@
 using Microsoft.Xbox.Samples.Video.Common;
 using Microsoft.Xbox.Samples.Video.Common.Helpers;
 using Microsoft.Xbox.Samples.Video.Common.Resources;
+using Localization = Microsoft.Xbox.Samples.Video.Common.Resources.Localization;
 using Microsoft.Xbox.Samples.Video.Controls.GamePad;
 using Microsoft.Xbox.Samples.Video.Services;
 using Microsoft.Xbox.Samples.Video.Services.Messages;
@@ -259,7 +260,8 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
                     VisualStateManager.GoToState(this, "Button" + i + "Visible", false);
                 }
 
-                visibleCount++;
+                // The count of tiles shown, 0 for an empty list.
+                visibleCount = Math.Min(ItemsSource.Count, 5);
             }
 
             for (int i = visibleCount; i < 5; i++)

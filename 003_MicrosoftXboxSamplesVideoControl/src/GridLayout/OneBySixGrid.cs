@@ -5,6 +5,7 @@ using System.Linq;
 using Microsoft.Xbox.Samples.Video.Common;
 using Microsoft.Xbox.Samples.Video.Common.Helpers;
 using Microsoft.Xbox.Samples.Video.Common.Resources;
+using Localization = Microsoft.Xbox.Samples.Video.Common.Resources.Localization;
 using Microsoft.Xbox.Samples.Video.Controls.GamePad;
 using Microsoft.Xbox.Samples.Video.Services;
 using Microsoft.Xbox.Samples.Video.Services.Messages;
@@ -153,7 +154,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
             base.OnApplyTemplate();
             
             button0 = GetTemplateChild("btn0") as Control;
-            button7 = GetTemplateChild("btn7") as Control;
+            button7 = GetTemplateChild("btn5") as Control;
             if (button7 != null)
             {
                 button7.GotFocus += this.Button7GotFocus;
@@ -272,7 +273,8 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
                     VisualStateManager.GoToState(this, "Button" + i + "Visible", false);
                 }
 
-                visibleCount++;
+                // The count of tiles shown, 0 for an empty list.
+                visibleCount = Math.Min(ItemsSource.Count, 6);
             }
 
             for (int i = visibleCount; i < 6; i++)
@@ -411,8 +413,8 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
         }
 
         /// <summary>
-        /// The "more" button appears only when the list has more than 8 items. For example, 9 items
-        /// give true and 8 give false. A null list gives false.
+        /// The "more" button appears only when the list has more than the 6 items the tiles show.
+        /// For example, 7 items give true and 6 give false. A null list gives false.
         /// </summary>
         protected bool ShouldMoreButtonBeVisible
         {
@@ -423,7 +425,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
                     return false;
                 }
 
-                return ItemsSource.Count > 8;
+                return ItemsSource.Count > 6;
             }
         }
 

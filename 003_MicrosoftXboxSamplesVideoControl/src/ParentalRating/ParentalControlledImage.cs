@@ -139,8 +139,8 @@ namespace Microsoft.Xbox.Samples.Video.Controls.ParentalRating
 
             imageSource.CreateOptions = BitmapCreateOptions.DelayCreation | BitmapCreateOptions.BackgroundCreation;
 
-            imageSource.ImageFailed += new EventHandler<ExceptionRoutedEventArgs>(offthreadImage_ImageFailed);
-            imageSource.ImageOpened += new EventHandler<RoutedEventArgs>(offthreadImage_ImageOpened);
+            imageSource.DownloadFailed += (sender, e) => offthreadImage_ImageFailed(sender, null);
+            imageSource.DownloadCompleted += (sender, e) => offthreadImage_ImageOpened(sender, null);
 
             // Fix up the old bitmap so that it won't redownload
             BitmapImage oldBitmap = ThumbnailSource as BitmapImage;

@@ -12,7 +12,6 @@ using Microsoft.Xbox.Input;
 using Microsoft.Xbox.Samples.Video.Common;
 using Microsoft.Xbox.Samples.Video.Common.Helpers;
 using Microsoft.Xbox.Samples.Video.Controls.GamePad;
-using Microsoft.Xbox.Samples.Video.Controls.Navigation;
 using Microsoft.Xbox.Samples.Video.Controls.Vui;
 
 namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
@@ -333,7 +332,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
             // Handlers are attached in Loaded and removed in Unloaded. Kinect.InputModalityChanged
             // is static, so a handler left attached would keep this control referenced after it
             // leaves the tree.
-            this.GamePadThumbStickMoved += this.ItemsControlRotator_GamePadThumbStickMoved;
+            this.AddHandler(GamePadEvents.GamePadThumbStickMovedEvent, new EventHandler<GamePadThumbStickMovedEventArgs>(this.ItemsControlRotator_GamePadThumbStickMoved));
 
             if (this.RotationTimer != null)
             {
@@ -354,7 +353,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
         {
             this.isLoaded = false;
 
-            this.GamePadThumbStickMoved -= this.ItemsControlRotator_GamePadThumbStickMoved;
+            this.RemoveHandler(GamePadEvents.GamePadThumbStickMovedEvent, new EventHandler<GamePadThumbStickMovedEventArgs>(this.ItemsControlRotator_GamePadThumbStickMoved));
 
             if (this.RotationTimer != null)
             {

@@ -4,6 +4,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Vui
     using System.Windows.Input;
     using Microsoft.Xbox.Controls;
     using Microsoft.Xbox.Samples.Video.Common.Resources;
+    using Localization = Microsoft.Xbox.Samples.Video.Common.Resources.Localization;
     using Microsoft.Xbox.Samples.Video.Services.VuiApp;
 
     /// <summary>
