@@ -20,12 +20,25 @@ public static class SilverlightExtensions
     extension(Application application)
     {
         /// <summary>
-        /// The application's root visual, the XboxApplicationFrame once the app has set it.
+        /// The application's root visual, the XboxApplicationFrame once the app has set it. As in
+        /// Silverlight, setting it shows it: it becomes the content of the main window.
         /// </summary>
         public UIElement RootVisual
         {
-            get { return rootVisual; }
-            set { rootVisual = value; }
+            get
+            {
+                return rootVisual;
+            }
+            set
+            {
+                rootVisual = value;
+                if (application.MainWindow == null)
+                {
+                    application.MainWindow = new Window();
+                }
+                application.MainWindow.Content = value;
+                application.MainWindow.Show();
+            }
         }
     }
 

@@ -1,0 +1,133 @@
+namespace ValrariaXbox.Services
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using GalaSoft.MvvmLight.Messaging;
+    using Microsoft.Xbox.Samples.Video.Common.DependencyInjection;
+    using Microsoft.Xbox.Samples.Video.Common.Helpers;
+    using Microsoft.Xbox.Samples.Video.Common.Serialization;
+    using Microsoft.Xbox.Samples.Video.Services;
+    using Microsoft.Xbox.Samples.Video.Services.Messages;
+    using Microsoft.Xbox.Samples.Video.Services.SignedInGamers;
+
+    /// <summary>
+    /// One gamer's settings as they are kept.
+    /// </summary>
+    public class UserSettings
+    {
+        public string GamerTag { get; set; }
+
+        public string ClosedCaptionLanguage { get; set; }
+
+        public bool SendUsageData { get; set; }
+
+        public bool PromptedUserForUsageData { get; set; }
+
+        public bool NotifiedPresenceSharing { get; set; }
+    }
+
+    /// <summary>
+    /// Each gamer's settings, kept in an XML file across runs. The settings of a gamer are loaded
+    /// once the gamer is authenticated, and are then the current settings.
+    /// </summary>
+    public class UserSettingsDataRepository : IUserSettingsDataRepository, IAppService
+    {
+        private UserSettings current = new UserSettings();
+
+        public UserSettingsDataRepository()
+        {
+            this.FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ValrariaXbox", "UserSettings.xml");
+        }
+
+        public event EventHandler<UserSettingsAvailableEventArgs> UserSettingsAvailable;
+
+        /// <summary>
+        /// The file the settings are kept in.
+        /// </summary>
+        public string FilePath { get; set; }
+
+        [Inject]
+        public ISignedInGamersProvider SignedInGamersProvider { get; set; }
+
+        public string ClosedCaptionLanguage
+        {
+            get { return current.ClosedCaptionLanguage; }
+            set { current.ClosedCaptionLanguage = value; Save(current); }
+        }
+
+        public bool SendUsageData
+        {
+            get { return current.SendUsageData; }
+            set { current.SendUsageData = value; Save(current); }
+        }
+
+        public bool PromptedUserForUsageData
+        {
+            get { return current.PromptedUserForUsageData; }
+            set { current.PromptedUserForUsageData = value; Save(current); }
+        }
+
+        public bool GetNotifiedPresenceSharingForGamer(string gamerTag)
+        {
+            return Load(gamerTag).NotifiedPresenceSharing;
+        }
+
+        public void SetNotifiedPresenceSharingForGamer(string gamerTag)
+        {
+            UserSettings settings = Load(gamerTag);
+            settings.NotifiedPresenceSharing = true;
+            Save(settings);
+        }
+
+        public void StartService()
+        {
+            Messenger.Default.Register<UserAuthenticatedMessage>(this, this.OnUserAuthenticated);
+        }
+
+        public void StopService()
+        {
+            Messenger.Default.Unregister<UserAuthenticatedMessage>(this, this.OnUserAuthenticated);
+        }
+
+        private void OnUserAuthenticated(UserAuthenticatedMessage message)
+        {
+            // Loading is queued like a read from storage, so the settings arrive after the
+            // authentication that asked for them has finished.
+            DispatcherHelper.BeginInvokeAtEndOfUiQueue(() =>
+            {
+                current = Load(message.GamerTag);
+                if (UserSettingsAvailable != null)
+                {
+                    UserSettingsAvailable(this, new UserSettingsAvailableEventArgs() { Gamer = this.SignedInGamersProvider.GetSignedInGamer(message.GamerTag) });
+                }
+            });
+        }
+
+        private List<UserSettings> LoadAll()
+        {
+            if (!File.Exists(this.FilePath))
+            {
+                return new List<UserSettings>();
+            }
+            return XmlSerialization.Deserialize<List<UserSettings>>(File.ReadAllText(this.FilePath));
+        }
+
+        /// <summary>
+        /// The gamer's kept settings, or new ones for a gamer seen for the first time.
+        /// </summary>
+        private UserSettings Load(string gamerTag)
+        {
+            return LoadAll().Find(settings => settings.GamerTag == gamerTag) ?? new UserSettings() { GamerTag = gamerTag };
+        }
+
+        private void Save(UserSettings settings)
+        {
+            List<UserSettings> all = LoadAll();
+            all.RemoveAll(kept => kept.GamerTag == settings.GamerTag);
+            all.Add(settings);
+            Directory.CreateDirectory(Path.GetDirectoryName(this.FilePath));
+            File.WriteAllText(this.FilePath, XmlSerialization.Serialize(all));
+        }
+    }
+}
