@@ -38,9 +38,7 @@ namespace Tests
 
         protected AppTestBase()
         {
-            Server = new ValrariaServer.ValrariaServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), 0);
-            ValrariaAPI.API_SERVER = ValrariaAPI.SECURE_SERVER = Server.BaseUrl;
-            ((OAuth1)typeof(ValrariaAPI).GetField("oauth", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).SetToken(null, null);
+            Server = ValrariaTestBase.StartServer();
         }
 
         protected void StartApp(IDictionary<string, string> initializationParameters = null)
@@ -136,7 +134,7 @@ namespace Tests
             Assert.Equal(Microsoft.Xbox.Samples.Video.Common.Resources.Localization.GetByLocalizationKey("ErrorPromptUnableToRetrieveApplicationToken"), error.Message);
             Assert.Null(AuthenticatedUser);
 
-            Server = new ValrariaServer.ValrariaServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), port);
+            Server = ValrariaTestBase.StartServer(port);
             error.ActionOnRetry();
             Dispatch.Until(() => AskedPages.Contains(Pages.VodLandingPage));
             Assert.Equal("Ada", AuthenticatedUser.GamerTag);

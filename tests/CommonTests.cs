@@ -71,11 +71,20 @@ namespace Tests
         public void IoCMakesOtherThreadsWaitUntilStartUpIsReady()
         {
             // a fresh domain, so that no earlier start-up has declared ready
-            AppDomain domain = AppDomain.CreateDomain("start-up", null, AppDomain.CurrentDomain.SetupInformation);
+            Assert.Equal("init thread resolved; other thread waited; other thread resolved", InFreshDomain(StartUp));
+        }
+
+        /// <summary>
+        /// Runs the callback in a new application domain, where the static state is new, and
+        /// returns the "result" it set there.
+        /// </summary>
+        private static object InFreshDomain(CrossAppDomainDelegate callback)
+        {
+            AppDomain domain = AppDomain.CreateDomain("fresh", null, AppDomain.CurrentDomain.SetupInformation);
             try
             {
-                domain.DoCallBack(StartUp);
-                Assert.Equal("init thread resolved; other thread waited; other thread resolved", domain.GetData("log"));
+                domain.DoCallBack(callback);
+                return domain.GetData("result");
             }
             finally
             {
@@ -96,7 +105,7 @@ namespace Tests
             lock (log) log.Add("other thread waited");
             IoC.DeclareReady();
             other.Join(5000);
-            AppDomain.CurrentDomain.SetData("log", string.Join("; ", log.ToArray()));
+            AppDomain.CurrentDomain.SetData("result", string.Join("; ", log.ToArray()));
         }
 
         [Fact]
@@ -129,22 +138,13 @@ namespace Tests
         public void TheConsoleLocaleNamesItsRegion()
         {
             // a fresh domain, so that Localization reads the console's settings anew
-            AppDomain domain = AppDomain.CreateDomain("console", null, AppDomain.CurrentDomain.SetupInformation);
-            try
-            {
-                domain.DoCallBack(ReadDanishConsole);
-                Assert.Equal("en-dk", domain.GetData("locale"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            Assert.Equal("en-dk", InFreshDomain(ReadDanishConsole));
         }
 
         private static void ReadDanishConsole()
         {
             Microsoft.Xbox.Controls.RuntimeHelpers.ConsoleLocale = (uint)Microsoft.Xbox.Controls.RuntimeHelpers.Locale.DK;
-            AppDomain.CurrentDomain.SetData("locale", Localization.ConsoleCultureLocale);
+            AppDomain.CurrentDomain.SetData("result", Localization.ConsoleCultureLocale);
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace Tests
 {
     /// <summary>
     /// Starts each test on a console with nobody signed in: empty IoC, a fresh messenger, the app's
-    /// dispatcher on the test's thread, a voice bar, gamepad input and the Guide hidden.
+    /// dispatcher on the test's thread, a voice bar, gamepad input, the Guide hidden and no dialog open.
     /// </summary>
     public abstract class ConsoleTestBase : IDisposable
     {
@@ -28,6 +28,10 @@ namespace Tests
             Kinect.CurrentInputModality = InputModality.Gamepad;
             Kinect.EngagedUserInformation = null;
             Guide.IsVisible = false;
+            if (MessageBox.Open != null)
+            {
+                MessageBox.Open.Close(true);
+            }
             foreach (SignedInGamer gamer in SignedInGamer.SignedInGamers.ToList())
             {
                 SignedInGamer.SignOut(gamer);

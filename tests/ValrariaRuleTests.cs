@@ -90,7 +90,7 @@ namespace Tests
             Assert.Equal("the valraria server returned a null result!", Errors.Lines[1]);
         }
 
-        private static int FreePort()
+        public static int FreePort()
         {
             System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             probe.Start();

@@ -24,10 +24,19 @@ namespace Tests
 
         protected ValrariaTestBase()
         {
-            Server = new ValrariaServer.ValrariaServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), 0);
-            ValrariaAPI.API_SERVER = ValrariaAPI.SECURE_SERVER = Server.BaseUrl;
+            Server = StartServer();
+        }
+
+        /// <summary>
+        /// Starts the server stand-in on the port (a free one for 0) and points ValrariaAPI at it.
+        /// </summary>
+        public static ValrariaServer.ValrariaServer StartServer(int port = 0)
+        {
+            ValrariaServer.ValrariaServer server = new ValrariaServer.ValrariaServer(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data.json"), port);
+            ValrariaAPI.API_SERVER = ValrariaAPI.SECURE_SERVER = server.BaseUrl;
             // the token of an earlier test's server means nothing to this one
             ((OAuth1)typeof(ValrariaAPI).GetField("oauth", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).SetToken(null, null);
+            return server;
         }
 
         protected UserData SignIn()
