@@ -191,13 +191,13 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
         }
 
         /// <summary>
-        /// Event handler for when button 7 gets focus
+        /// Event handler for when the last tile (btn5) gets focus
         /// </summary>
         /// <param name="sender">object</param>
         /// <param name="e">RoutedEventArgs</param>
         private void Button7GotFocus(object sender, RoutedEventArgs e)
         {
-            // When the btn7 slot receives focus while the "more" button is shown, focus is
+            // When the btn5 slot receives focus while the "more" button is shown, focus is
             // redirected to the "more" button.
             if (FocusHelper.ContainsFocus(this) && ShouldMoreButtonBeVisible && moreButton != null)
             {
