@@ -25,6 +25,11 @@ namespace ValrariaXbox
         private readonly List<IAppService> startedServices = new List<IAppService>();
 
         /// <summary>
+        /// The service classes registered, in registration order.
+        /// </summary>
+        private readonly List<Type> registeredClasses = new List<Type>();
+
+        /// <summary>
         /// Whether WPF is at hand. Without it (under Mono) the services that need it cannot be
         /// created, and they and the services that use them are left out.
         /// </summary>
@@ -54,6 +59,7 @@ namespace ValrariaXbox
                     {
                         typeof(IoC).GetMethod("RegisterAsSingleton").MakeGenericMethod(serviceInterface, serviceClass).Invoke(null, null);
                     }
+                    registeredClasses.Add(serviceClass);
                 }
                 catch (Exception e) when (!IsWpfAvailable && (e is TypeLoadException || e.InnerException is TypeLoadException))
                 {
@@ -68,7 +74,7 @@ namespace ValrariaXbox
         /// </summary>
         public void Start()
         {
-            List<Type> services = ServiceClasses().Where(c => typeof(IAppService).IsAssignableFrom(c) && IoC.IsRegistered(c)).ToList();
+            List<Type> services = registeredClasses.Where(c => typeof(IAppService).IsAssignableFrom(c)).ToList();
             foreach (Type serviceClass in services.Where(c => typeof(IAppServiceEarlyStart).IsAssignableFrom(c)).Concat(services.Where(c => !typeof(IAppServiceEarlyStart).IsAssignableFrom(c))))
             {
                 IAppService service;

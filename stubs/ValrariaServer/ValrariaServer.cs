@@ -483,7 +483,6 @@ namespace ValrariaServer
                 case "duration":
                     return list.OrderByDescending(item => (int?)item["duration"] ?? 0).ToList();
                 case "likes":
-                    return list.OrderByDescending(item => Stat(item, "likes")).ToList();
                 case "plays":
                 case "comments":
                 case "videos":

@@ -141,13 +141,14 @@ namespace Microsoft.Xbox.Controls
 
     public class VuiGrammar
     {
-        private readonly Dictionary<string, string> phrases = new Dictionary<string, string>();
-
         public bool IsLoaded { get; internal set; }
 
+        /// <summary>
+        /// No speech is recognized here, so the phrase is not kept; VuiBar.Recognize goes by the
+        /// commands' semantic values.
+        /// </summary>
         public void AddPhrase(string phrase, string semanticValue)
         {
-            phrases[phrase] = semanticValue;
         }
     }
 

@@ -105,11 +105,8 @@ namespace Microsoft.Xbox.Security.XAuth
 {
     public static class XAuthService
     {
-        public static bool IsStarted { get; private set; }
-
         public static void Start(bool value)
         {
-            IsStarted = true;
         }
 
         public static void ReleaseTokens()

@@ -205,16 +205,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public GamerPresence Presence { get; private set; }
 
-        /// <summary>
-        /// The passcode screen is open.
-        /// </summary>
-        public bool IsPasscodeShown { get; private set; }
-
-        /// <summary>
-        /// How many times the Silver-to-Gold offer was shown.
-        /// </summary>
-        public int UpSellCount { get; private set; }
-
         public static void SignIn(SignedInGamer gamer)
         {
             signedInGamers.Gamers.Add(gamer);
@@ -270,14 +260,15 @@ namespace Microsoft.Xna.Framework.GamerServices
             return string.Empty;
         }
 
+        /// <summary>
+        /// The offer to upgrade the membership; nothing is offered here.
+        /// </summary>
         public void ShowUpSell()
         {
-            UpSellCount++;
         }
 
         public void ShowUpSell(int trackingId)
         {
-            UpSellCount++;
         }
 
         public void ShowParentalControlPasscodeAsync(int trackingId, object userState)
@@ -287,7 +278,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         public void ShowParentalControlPasscodeAsync(object userState)
         {
-            IsPasscodeShown = true;
             passcodeUserState = userState;
         }
 
@@ -296,7 +286,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// </summary>
         public void CompletePasscode(bool passCodeEntered)
         {
-            IsPasscodeShown = false;
             ShowParentControlPasscodeCompleted?.Invoke(this, new ShowParentControlPasscodeCompletedEventArgs(passCodeEntered, passcodeUserState));
         }
 
