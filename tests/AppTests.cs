@@ -111,6 +111,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AGamerSigningInLaterShowsBrowsingAndLeavesTheAuthenticatedUsersSettings()
+        {
+            SignedInGamer.SignIn(Ada);
+            StartApp();
+            Dispatch.Until(() => AskedPages.Contains(Pages.UsageSettingPage));
+            IUserSettingsDataRepository settings = IoC.Get<IUserSettingsDataRepository>();
+            settings.ClosedCaptionLanguage = "fra";
+
+            SignedInGamer bo = new SignedInGamer("Bo", 2533274800000003, PlayerIndex.Two);
+            SignedInGamer.SignIn(bo);
+            Assert.Equal(PresenceService.PresenceModeString, bo.Presence.PresenceModeString);
+            Assert.Equal("Browsing videos", bo.Presence.Properties[PresenceService.PresenceStatus]);
+            Dispatch.Until(() => SentOf<UserAuthenticatedMessage>().Any(message => message.GamerTag == "Bo"));
+            Dispatch.For(0.3);
+            Assert.Equal("Ada", AuthenticatedUser.GamerTag);
+            Assert.Equal("fra", settings.ClosedCaptionLanguage);
+        }
+
+        [Fact]
         public void AnUnlinkedGamerGoesToTheLandingPageUnauthenticated()
         {
             SignedInGamer.SignIn(Guest);

@@ -24,7 +24,7 @@ namespace Tests
             IoC.DeclareReady();
             Messenger.Reset();
             Deployment.Current = new Deployment();
-            VuiBar.Current = new VuiBar() { IsEnabled = true };
+            VuiBar.Current = new VuiBar();
             Kinect.CurrentInputModality = InputModality.Gamepad;
             Kinect.EngagedUserInformation = null;
             Guide.IsVisible = false;

@@ -210,7 +210,6 @@ namespace Tests
             SignedInGamer first = new SignedInGamer("First", 12, PlayerIndex.Two);
             SignedInGamer second = new SignedInGamer("Second", 13, PlayerIndex.Three);
             first.Privileges.AllowPurchaseContent = false;
-            second.Privileges.AllowPremiumVideo = false;
             second.Privileges.AllowUnsafeProgramming = false;
             SignedInGamer.SignIn(local);
             SignedInGamer.SignIn(first);
@@ -221,6 +220,8 @@ namespace Tests
             Assert.Equal("Second", provider.ApplicationOwnerUser.Gamertag);
             Assert.Equal(new[] { "Second", "Local", "First" }, provider.SignedInGamersAppOwnerFirst.Select(gamer => gamer.Gamertag));
             Assert.True(provider.SignedInGamersHavePurchasingEnabled());
+            Assert.False(provider.SignedInGamersHavePremiumVideoAccess());
+            first.Privileges.AllowPremiumVideo = true;
             Assert.True(provider.SignedInGamersHavePremiumVideoAccess());
             Assert.False(provider.AllowUnsafeProgramming());
             Assert.Equal(2, provider.GetSignedInGamer("Second").PlayerIndex);
@@ -257,21 +258,6 @@ namespace Tests
             {
                 Microsoft.Xbox.Samples.Video.Common.Resources.Localization.InitializeCultureInfo("en-us");
             }
-        }
-
-        [Fact]
-        public void BrowsingPresenceIsSharedWhenAGamerSignsIn()
-        {
-            AuthenticatedUserRepository repository;
-            StartGamers(out repository);
-            PresenceService presence = new PresenceService();
-            presence.StartService();
-
-            SignedInGamer gamer = new SignedInGamer("Ada", 31, PlayerIndex.One);
-            SignedInGamer.SignIn(gamer);
-            Assert.Equal(PresenceService.PresenceModeString, gamer.Presence.PresenceModeString);
-            Assert.Equal("Browsing videos", gamer.Presence.Properties[PresenceService.PresenceStatus]);
-            presence.StopService();
         }
 
         [Fact]

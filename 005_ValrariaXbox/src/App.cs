@@ -32,12 +32,11 @@ namespace ValrariaXbox
                 .ToDictionary(pair => pair[0], pair => (pair.Length > 1) ? pair[1] : string.Empty);
 
             XboxApplicationFrame frame = new XboxApplicationFrame();
-            frame.Loaded += (s, args) =>
-            {
-                Messenger.Default.Send(new XboxApplicationFrameLoadedMessage());
-                services.SendStartup(initializationParameters);
-            };
+            frame.Loaded += (s, args) => services.SendStartup(initializationParameters);
             this.RootVisual = frame;
+
+            // Sent before the frame loads: the services hook its Loaded event on this message.
+            Messenger.Default.Send(new XboxApplicationFrameLoadedMessage());
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)

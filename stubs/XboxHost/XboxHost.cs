@@ -1,7 +1,8 @@
 // Stand-in for the console that runs the app, which cannot be had here: it signs a gamer in on the
-// SDK stand-in, starts the app's services as App does, sends the start-up message, lets the
-// dispatcher run for a bounded time and prints what the app asked for. The application frame is
-// WPF, which does not run under Mono, so navigation requests are reported, not performed.
+// SDK stand-in, starts the app's services as App does, sends the frame-loaded and start-up
+// messages, lets the dispatcher run for a bounded time and prints what the app asked for. The
+// application frame is WPF, which does not run under Mono, so navigation requests are reported,
+// not performed.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -39,8 +40,6 @@ namespace XboxHost
             string settingsFile = Option(options, "--settings") ?? Path.Combine(Path.GetTempPath(), "ValrariaXbox-" + Guid.NewGuid().ToString("N") + ".xml");
             string video = Option(options, "--video");
 
-            Deployment.Current = new Deployment();
-            VuiBar.Current = new VuiBar() { IsEnabled = true };
             SignedInGamer gamer = options.Contains("--unlinked")
                 ? new SignedInGamer("Guest", 2533274800000002, PlayerIndex.One)
                 : new SignedInGamer("Ada", 2533274800000001, PlayerIndex.One);
@@ -56,6 +55,7 @@ namespace XboxHost
             services.Register();
             ((UserSettingsDataRepository)IoC.Get<IUserSettingsDataRepository>()).FilePath = settingsFile;
             services.Start();
+            Messenger.Default.Send(new XboxApplicationFrameLoadedMessage());
             services.SendStartup((video == null) ? new Dictionary<string, string>() : new Dictionary<string, string>() { { DeepLinkLaunchService.VideoParameter, video } });
             Run(double.Parse(Option(options, "--seconds") ?? "5"));
 

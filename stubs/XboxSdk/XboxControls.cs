@@ -8,6 +8,7 @@ using System.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Navigation;
 
 namespace Microsoft.Xbox.Controls
 {
@@ -16,6 +17,12 @@ namespace Microsoft.Xbox.Controls
     /// </summary>
     public class XboxApplicationFrame : Frame
     {
+        public XboxApplicationFrame()
+        {
+            // The console's frame has no browser-style back/forward bar.
+            NavigationUIVisibility = NavigationUIVisibility.Hidden;
+        }
+
         public event EventHandler<GamePadButtonEventArgs> GamePadButtonDown;
 
         public void RaiseGamePadButtonDown(GamePadButton button)
@@ -42,12 +49,22 @@ namespace Microsoft.Xbox.Controls
     /// </summary>
     public class VuiBar
     {
-        public static VuiBar Current { get; set; }
+        private static VuiBar current;
 
         public VuiBar()
         {
+            IsEnabled = true;
             PrimaryCommands = new List<VuiCommand>();
             SecondaryCommands = new List<VuiCommand>();
+        }
+
+        /// <summary>
+        /// The console's voice bar.
+        /// </summary>
+        public static VuiBar Current
+        {
+            get { return current ?? (current = new VuiBar()); }
+            set { current = value; }
         }
 
         public bool IsEnabled { get; set; }

@@ -91,7 +91,7 @@ namespace Microsoft.Xbox.Media
 
         public static Uri DefaultButtonBackUri
         {
-            get { return new Uri("Sounds/Back.wav", UriKind.Relative); }
+            get { return new Uri("/XboxSdk;component/Sounds/Back.wav", UriKind.Relative); }
         }
 
         public static void SetButtonClickUri(UIElement element, Uri value)

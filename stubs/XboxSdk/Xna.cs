@@ -171,7 +171,7 @@ namespace Microsoft.Xna.Framework.GamerServices
             IsSignedInToLive = true;
             AgeGroup = AgeGroup.Adult;
             LiveLocale = "en-US";
-            Privileges = new GamerPrivileges() { AllowExplicitContent = true, AllowPremiumVideo = true, AllowPurchaseContent = true, AllowSocialNetworkAccess = true, AllowUnsafeProgramming = true };
+            Privileges = new GamerPrivileges() { AllowExplicitContent = true, AllowPremiumVideo = false, AllowPurchaseContent = true, AllowSocialNetworkAccess = true, AllowUnsafeProgramming = true };
             Presence = new GamerPresence();
         }
 

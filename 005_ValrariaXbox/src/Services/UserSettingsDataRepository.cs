@@ -8,6 +8,7 @@ namespace ValrariaXbox.Services
     using Microsoft.Xbox.Samples.Video.Common.Helpers;
     using Microsoft.Xbox.Samples.Video.Common.Serialization;
     using Microsoft.Xbox.Samples.Video.Services;
+    using Microsoft.Xbox.Samples.Video.Services.Authentication;
     using Microsoft.Xbox.Samples.Video.Services.Messages;
     using Microsoft.Xbox.Samples.Video.Services.SignedInGamers;
 
@@ -28,13 +29,12 @@ namespace ValrariaXbox.Services
     }
 
     /// <summary>
-    /// Each gamer's settings, kept in an XML file across runs. The settings of a gamer are loaded
-    /// once the gamer is authenticated, and are then the current settings.
+    /// Each gamer's settings, kept in an XML file across runs. The current settings are those of
+    /// the app's authenticated user; a gamer's settings become available once the gamer is
+    /// authenticated.
     /// </summary>
     public class UserSettingsDataRepository : IUserSettingsDataRepository, IAppService
     {
-        private UserSettings current = new UserSettings();
-
         public UserSettingsDataRepository()
         {
             this.FilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ValrariaXbox", "UserSettings.xml");
@@ -50,22 +50,37 @@ namespace ValrariaXbox.Services
         [Inject]
         public ISignedInGamersProvider SignedInGamersProvider { get; set; }
 
+        [Inject]
+        public IAuthenticatedUserRepository AuthenticatedUserRepository { get; set; }
+
         public string ClosedCaptionLanguage
         {
-            get { return current.ClosedCaptionLanguage; }
-            set { current.ClosedCaptionLanguage = value; Save(current); }
+            get { return Current.ClosedCaptionLanguage; }
+            set { UserSettings settings = Current; settings.ClosedCaptionLanguage = value; Save(settings); }
         }
 
         public bool SendUsageData
         {
-            get { return current.SendUsageData; }
-            set { current.SendUsageData = value; Save(current); }
+            get { return Current.SendUsageData; }
+            set { UserSettings settings = Current; settings.SendUsageData = value; Save(settings); }
         }
 
         public bool PromptedUserForUsageData
         {
-            get { return current.PromptedUserForUsageData; }
-            set { current.PromptedUserForUsageData = value; Save(current); }
+            get { return Current.PromptedUserForUsageData; }
+            set { UserSettings settings = Current; settings.PromptedUserForUsageData = value; Save(settings); }
+        }
+
+        /// <summary>
+        /// The settings of the app's authenticated user.
+        /// </summary>
+        private UserSettings Current
+        {
+            get
+            {
+                IAuthenticatedUser user = this.AuthenticatedUserRepository.AuthenticatedUser;
+                return Load((user == null) ? null : user.GamerTag);
+            }
         }
 
         public bool GetNotifiedPresenceSharingForGamer(string gamerTag)
@@ -96,7 +111,6 @@ namespace ValrariaXbox.Services
             // authentication that asked for them has finished.
             DispatcherHelper.BeginInvokeAtEndOfUiQueue(() =>
             {
-                current = Load(message.GamerTag);
                 if (UserSettingsAvailable != null)
                 {
                     UserSettingsAvailable(this, new UserSettingsAvailableEventArgs() { Gamer = this.SignedInGamersProvider.GetSignedInGamer(message.GamerTag) });
