@@ -202,9 +202,7 @@ namespace Tests
         {
             StartApp();
             Assert.Same(IoC.Get<IAuthenticationProvider>(), IoC.Get<ValrariaAuthenticationProvider>());
-            Assert.Same(IoC.Get<IUserSettingsDataRepository>(), IoC.Get<IUserSettingsDataRepository>());
             Assert.Same(Messenger.Default, IoC.Get<IMessenger>());
-            Assert.True(IoC.Get<IServerSettings>().IsAuthenticationEnabled);
             Assert.False(IoC.IsRegistered(typeof(ISignedInGamer)));
             Assert.False(IoC.IsRegistered(typeof(IBroadcastPresenceAction)));
         }

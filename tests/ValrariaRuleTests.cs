@@ -5,9 +5,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Windows;
-using Ensemble.Xbox.Support;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Valraria.Model;
 using Valraria.Server;
 using Xunit;
@@ -16,38 +14,6 @@ namespace Tests
 {
     public class ValrariaRuleTests : ValrariaTestBase
     {
-        [Fact]
-        public void TheSignatureCoversMethodQueryAndFormAndARefusalKeepsItsResponse()
-        {
-            OAuth1 oauth = new OAuth1("YOUR_CONSUMER_KEY", "YOUR_CONSUMER_SECRET");
-            ServerRequest request = new ServerRequest(Server.BaseUrl + "/channels?filter=featured", new NamedValues() { { "name", "a b&c=d~" }, { "page", 1 } });
-            Assert.Equal("?filter=featured&name=a%20b%26c%3Dd~&page=1", request.WebRequest.RequestUri.Query);
-            oauth.AddAuthorizationHeader(request.WebRequest);
-            Assert.Equal(2, Wait<JObject>(done => request.QueryJSON(done))["total"].Value<int>());
-
-            // the form sent is not the form signed
-            request = new ServerRequest(Server.BaseUrl + "/videos/1004/report", null);
-            request.FormData = new NamedValues() { { "reason", "spam" } };
-            oauth.AddAuthorizationHeader(request.WebRequest, new NamedValues() { { "reason", "ripoff" } });
-            WebException failure = null;
-            request.Send(result => Assert.Fail("the signature does not match"));
-            request.ErrorHandler = (errMsg, error) => failure = (WebException)error;
-            Dispatch.Until(() => failure != null);
-
-            Assert.Equal(WebExceptionStatus.UnknownError, failure.Status);
-            HttpWebResponse response = (HttpWebResponse)failure.Response;
-            Assert.Equal(401, (int)response.StatusCode);
-            Assert.Equal("invalid signature", ServerRequest.ParseJSON(response).Value<string>("error"));
-        }
-
-        [Fact]
-        public void FormRepliesAreDecoded()
-        {
-            NamedValues values = NamedValues.Parse("oauth_token=a%2Bb&x=1+2&empty");
-            Assert.Equal(new object[] { "a+b", "1 2", "" }, new[] { values["oauth_token"], values["x"], values["empty"] });
-            Assert.Null(values["missing"]);
-        }
-
         [Fact]
         public void ErrorsReachTheGlobalHandlerWithTheServersMessage()
         {

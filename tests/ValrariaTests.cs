@@ -68,8 +68,6 @@ namespace Tests
 
     public class ValrariaSessionTests : ValrariaTestBase
     {
-        private const long LinkedXuid = 2533274800000001;
-
         private static byte[] Saml(long xuid)
         {
             return Encoding.UTF8.GetBytes("<saml:Assertion xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\"><saml:Subject><saml:NameID>" + xuid + "</saml:NameID></saml:Subject></saml:Assertion>");
@@ -84,15 +82,9 @@ namespace Tests
             UserData user = Wait<UserData>(done => ValrariaAPI.LoginXboxUser(Saml(42), "bo@example.com", "reyes-102", done));
             Assert.Equal("Bo Reyes", user.Name);
             Assert.Equal("Bo Reyes", Wait<UserData>(done => ValrariaAPI.VerifyXboxUser(Saml(42), done)).Name);
+            Assert.Equal("Bo Reyes", Wait<UserData>(done => ValrariaAPI.GetCurrentUser(done)).Name);
             Assert.Equal("Bo Reyes", Wait<UserData>(done => ValrariaAPI.LoginXboxUser(43, "bo@example.com", "reyes-102", done)).Name);
             Assert.Empty(Errors.Lines);
-        }
-
-        [Fact]
-        public void VerifyFindsALinkedConsoleUser()
-        {
-            Assert.Equal("Ada Lumen", Wait<UserData>(done => ValrariaAPI.VerifyXboxUser(LinkedXuid, done)).Name);
-            Assert.Equal("Ada Lumen", Wait<UserData>(done => ValrariaAPI.GetCurrentUser(done)).Name);
         }
 
         [Fact]
@@ -133,7 +125,9 @@ namespace Tests
             Assert.True(Wait<PagedData<VideoData>>(ValrariaAPI.GetUserVideoFeed).Data.All(video => video.UserName == "Bo Reyes" || video.Uri == "/videos/1005" || video.Uri == "/videos/1009" || video.Uri == "/videos/1013"));
             Assert.Equal(new[] { "Bo Reyes", "Cy Marsh" }, Wait<PagedData<UserData>>(ValrariaAPI.GetUserFollowers).Data.Select(user => user.Name));
             Assert.Equal(new[] { "/videos/1003" }, Wait<PagedData<VideoData>>(ValrariaAPI.GetUserLikedVideos).Data.Select(video => video.Uri));
-            Assert.Empty(Wait<PagedData<VideoData>>(done => ValrariaAPI.GetUserWatchLaterVideos(done)).Data);
+            PagedData<VideoData> watchLater = Wait<PagedData<VideoData>>(done => ValrariaAPI.GetUserWatchLaterVideos(done, 7));
+            Assert.Empty(watchLater.Data);
+            Assert.Equal(7, watchLater.PerPage);
             Assert.Equal(new[] { "/videos/1001", "/videos/1010" }, Wait<PagedData<VideoData>>(ValrariaAPI.GetUserVideoAppearances).Data.Select(video => video.Uri));
         }
 

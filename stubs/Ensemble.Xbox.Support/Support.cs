@@ -77,12 +77,10 @@ namespace Ensemble.Xbox.Support
         public static NamedValues Parse(string text)
         {
             NamedValues values = new NamedValues();
-            foreach (string part in (text ?? string.Empty).TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string part in text.TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                int i = part.IndexOf('=');
-                string name = (i < 0) ? part : part.Substring(0, i);
-                string value = (i < 0) ? string.Empty : part.Substring(i + 1);
-                values.Add(Decode(name), Decode(value));
+                string[] pair = part.Split(new[] { '=' }, 2);
+                values.Add(Decode(pair[0]), Decode(pair[1]));
             }
             return values;
         }

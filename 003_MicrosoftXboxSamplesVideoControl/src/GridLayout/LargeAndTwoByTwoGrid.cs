@@ -256,12 +256,9 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
                 // At most five tiles are shown.
                 for (int i = 0; i < ItemsSource.Count && i < 5; i++)
                 {
-                    visibleCount = i;
+                    visibleCount = i + 1;
                     VisualStateManager.GoToState(this, "Button" + i + "Visible", false);
                 }
-
-                // The count of tiles shown, 0 for an empty list.
-                visibleCount = Math.Min(ItemsSource.Count, 5);
             }
 
             for (int i = visibleCount; i < 5; i++)

@@ -269,12 +269,9 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
                 // At most six tiles are shown, however many items the list holds.
                 for (int i = 0; i < ItemsSource.Count && i < 6; i++)
                 {
-                    visibleCount = i;
+                    visibleCount = i + 1;
                     VisualStateManager.GoToState(this, "Button" + i + "Visible", false);
                 }
-
-                // The count of tiles shown, 0 for an empty list.
-                visibleCount = Math.Min(ItemsSource.Count, 6);
             }
 
             for (int i = visibleCount; i < 6; i++)

@@ -140,6 +140,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.ParentalRating
             imageSource.CreateOptions = BitmapCreateOptions.DelayCreation | BitmapCreateOptions.BackgroundCreation;
 
             imageSource.DownloadFailed += (sender, e) => offthreadImage_ImageFailed(sender, null);
+            imageSource.DecodeFailed += (sender, e) => offthreadImage_ImageFailed(sender, null);
             imageSource.DownloadCompleted += (sender, e) => offthreadImage_ImageOpened(sender, null);
 
             // Fix up the old bitmap so that it won't redownload
