@@ -107,7 +107,7 @@ namespace ValrariaXbox.Services
 
         private void OnUserAuthenticated(UserAuthenticatedMessage message)
         {
-            // Loading is queued like a read from storage, so the settings arrive after the
+            // The notice is queued like a read from storage, so the settings arrive after the
             // authentication that asked for them has finished.
             DispatcherHelper.BeginInvokeAtEndOfUiQueue(() =>
             {
