@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Microsoft.Xbox.Input;
+using Microsoft.Xbox.Samples.Video.Common;
 using Microsoft.Xbox.Samples.Video.Common.DependencyInjection;
 using Microsoft.Xbox.Samples.Video.Common.Helpers;
 using Microsoft.Xbox.Samples.Video.Common.InversionOfControl;
@@ -145,6 +147,15 @@ namespace Tests
         {
             Microsoft.Xbox.Controls.RuntimeHelpers.ConsoleLocale = (uint)Microsoft.Xbox.Controls.RuntimeHelpers.Locale.DK;
             AppDomain.CurrentDomain.SetData("result", Localization.ConsoleCultureLocale);
+        }
+
+        [Fact]
+        public void ClosedCaptionLanguagesCarryTheirThreeLetterLanguageCodes()
+        {
+            foreach (string language in new[] { "en", "fr", "de", "es", "it", "ja", "pt" })
+            {
+                Assert.Contains(new CultureInfo(language).ThreeLetterISOLanguageName, Settings.ClosedCaptionLanguages.Values);
+            }
         }
 
         [Fact]

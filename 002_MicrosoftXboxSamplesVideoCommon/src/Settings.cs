@@ -125,10 +125,10 @@ namespace Microsoft.Xbox.Samples.Video.Common
                 { Localization.GetByLocalizationKey("LANGUAGE_EN"), "eng" },
                 { Localization.GetByLocalizationKey("LANGUAGE_FR"), "fra" },
                 { Localization.GetByLocalizationKey("LANGUAGE_DE"), "deu" },
-                { Localization.GetByLocalizationKey("LANGUAGE_ES"), "esp" },
+                { Localization.GetByLocalizationKey("LANGUAGE_ES"), "spa" },
                 { Localization.GetByLocalizationKey("LANGUAGE_IT"), "ita" },
                 { Localization.GetByLocalizationKey("LANGUAGE_JA"), "jpn" },
-                { Localization.GetByLocalizationKey("LANGUAGE_PT"), "prt" }
+                { Localization.GetByLocalizationKey("LANGUAGE_PT"), "por" }
             };
     }
 }
