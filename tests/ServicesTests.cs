@@ -65,7 +65,7 @@ namespace Tests
                 string path = context.Request.Url.AbsolutePath;
                 lock (Requests)
                 {
-                    Requests.Add(context.Request.HttpMethod + " " + path + " " + context.Request.Headers["Authorization"]);
+                    Requests.Add(context.Request.HttpMethod + " " + context.Request.RawUrl + " " + context.Request.Headers["Authorization"]);
                 }
                 string body = XmlSerialization.Serialize(new Preferences() { Name = "Ada", Numbers = new List<int>() { 7 } });
                 if (context.Request.HttpMethod == "PUT")
@@ -143,20 +143,25 @@ namespace Tests
                 IAuthenticatedUserRepository repository;
                 INetworkWebRequestMaker maker = StartRequestMaker(out repository);
                 object result = null;
-                maker.FetchUrl(new Uri(server.BaseUrl + "/preferences"), typeof(Preferences), (content, fetched) => result = fetched);
+                maker.FetchUrl(new Uri(server.BaseUrl + "/preferences?name=Ada%20Lovelace"), typeof(Preferences), (content, fetched) => result = fetched);
                 Dispatch.For(0.3);
                 Assert.Empty(server.Requests);
 
                 repository.AddAuthenticatedUser(User(5, "Five", 0));
                 Dispatch.Until(() => result != null, 10);
                 Assert.Equal("Ada", ((Preferences)result).Name);
-                Assert.Equal("GET /preferences token-5", server.Requests.Single());
+                Assert.Equal("GET /preferences?name=Ada%20Lovelace token-5", server.Requests.Single());
 
                 bool? stored = null;
                 maker.PutContentToUrl("watched", new Uri(server.BaseUrl + "/history"), (success, text) => stored = success);
                 Dispatch.Until(() => stored != null, 10);
                 Assert.True(stored);
                 Assert.Equal("watched", server.Put);
+
+                stored = null;
+                maker.PutContentToUrl("watched", new Uri("http://127.0.0.1:" + ValrariaRuleTests.FreePort() + "/history"), (success, text) => stored = success);
+                Dispatch.Until(() => stored != null, 10);
+                Assert.False(stored);
             }
         }
 
@@ -167,10 +172,9 @@ namespace Tests
             {
                 IAuthenticatedUserRepository repository;
                 INetworkWebRequestMaker maker = StartRequestMaker(out repository);
-                repository.AddAuthenticatedUser(User(5, "Five", 0));
-
                 Exception failure = null;
                 maker.FetchUrlWithFailure(new Uri(server.BaseUrl + "/fails"), null, (content, fetched) => { }, error => failure = error);
+                repository.AddAuthenticatedUser(User(5, "Five", 0));
                 Dispatch.Until(() => failure != null, 10);
                 Assert.IsType<WebException>(failure);
 

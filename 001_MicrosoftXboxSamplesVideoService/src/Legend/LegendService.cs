@@ -16,7 +16,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.Legend
 
     /// <summary>
     /// Maps controller buttons to actions for the current page and keeps the on-screen button hints
-    /// in step with them; B and A share one action.
+    /// in step with them; A is left to the focused control, which selects.
     /// </summary>
     public class LegendService : IAppServiceEarlyStart, ILegendService
     {
@@ -96,8 +96,6 @@ namespace Microsoft.Xbox.Samples.Video.Services.Legend
 
             switch (e.Button)
             {
-                // A is routed to the B action, so on every screen A also goes back.
-                case GamePadButton.A:
                 case GamePadButton.B:
                     if (this.gamePadActionB != null)
                     {
@@ -151,12 +149,12 @@ namespace Microsoft.Xbox.Samples.Video.Services.Legend
                             Legend.SetYButtonText(RootVisual, Localization.GetByLocalizationKey("LegendSearch"));
                             this.gamePadActionY = SendGoToSearchMessage;
                             break;
-                        // The Y hint text is left as it was here while its action is cleared, so
-                        // the old search hint may stay visible without an action behind it.
+                        // The search page has no search hint, since Y has no action there.
                         case NavigationItemType.Search:
                             Legend.SetBButtonText(RootVisual, Localization.GetByLocalizationKey("LegendBack"));
                             Legend.SetXButtonText(RootVisual, Localization.GetByLocalizationKey("LegendAppHome"));
                             this.gamePadActionX = SendGoAppHomeMessage;
+                            Legend.SetYButtonText(RootVisual, string.Empty);
                             this.gamePadActionY = null;
                             break;
                         case NavigationItemType.NoSearch:

@@ -171,7 +171,10 @@ namespace Microsoft.Xbox.Samples.Video.Services.Navigation
             // Leaving a page clears the last error so a later error can show the prompt again.
             this.lastErrorMessage = null;
 
-            if (RootVisual.CanGoBack)
+            // A page whose back action is to go home, such as a deep-linked page, goes home even
+            // without back history.
+            IRefAppNavigationItem currentItem = ((ContentControl)RootVisual).Content as IRefAppNavigationItem;
+            if (RootVisual.CanGoBack || (currentItem != null && currentItem.BackActionValue == BackAction.NavigateHome))
             {
                 this.GoBack(msg.Steps);
             }

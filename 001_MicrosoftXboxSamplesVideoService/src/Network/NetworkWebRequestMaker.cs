@@ -125,7 +125,8 @@ namespace Microsoft.Xbox.Samples.Video.Services.Network
             {
                 if (this.retryQueue == null)
                 {
-                    this.retryQueue = new Queue<NetworkRequest>();
+                    // Set only if still unset, so callers racing here all lock the same queue.
+                    Interlocked.CompareExchange(ref this.retryQueue, new Queue<NetworkRequest>(), null);
                 }
                 return this.retryQueue;
             }
@@ -197,10 +198,9 @@ namespace Microsoft.Xbox.Samples.Video.Services.Network
                             authHeader = AppTokenHelper;
                         }
 
-                        // The failure callback is not passed on, so a replayed request reports
-                        // errors through the error page and is re-queued on a WebException, even
-                        // if the original caller gave a failure callback.
-                        FetchUrlImpl(request.RetryCount, request.Url, authHeader, request.TypeToFetch, request.ActionToInvokeWhenResultIsAvailable, null);
+                        // The failure callback is passed on, so a replayed request reports errors
+                        // the same way as the original call.
+                        FetchUrlImpl(request.RetryCount, request.Url, authHeader, request.TypeToFetch, request.ActionToInvokeWhenResultIsAvailable, request.ActionToInvokeWhenFetchFails);
                     }
                 }
             }));
@@ -274,11 +274,11 @@ namespace Microsoft.Xbox.Samples.Video.Services.Network
         /// <param name="actionToInvokeWhenFetchFails">The action to take when fetch fails, or null. NULL introduces different error handling.</param>
         private void FetchUrlImpl(int retryCount, Uri url, string authHeader, Type typeToFetch, Action<string, object> actionToInvokeWhenResultIsAvailable, Action<Exception> actionToInvokeWhenFetchFails)
         {
-            // Re-escapes from OriginalString so characters such as spaces are percent-encoded
-            // before the request is created.
+            // Rebuilt from the escaped form so characters such as spaces are percent-encoded
+            // before the request is created, and escapes already there are kept.
             if (!url.UserEscaped)
             {
-                url = new Uri(Uri.EscapeUriString(url.OriginalString));
+                url = new Uri(url.AbsoluteUri);
             }
 
             // The null check is redundant with the string comparison. It is kept as a guard before
@@ -394,22 +394,24 @@ namespace Microsoft.Xbox.Samples.Video.Services.Network
         }
 
         /// <summary>
-        /// Errors at any stage are swallowed, so the callback is never invoked if the request or
-        /// response fails.
+        /// A failure at any stage is reported to the callback as false with the error's message.
         /// </summary>
         private void PutContentToUrlImpl(string content, Uri url, string authHeader, Action<bool, string> actionToInvokeWhenResultIsAvailable)
         {
             if (!url.UserEscaped)
             {
-                url = new Uri(Uri.EscapeUriString(url.OriginalString));
+                url = new Uri(url.AbsoluteUri);
             }
 
             HttpWebRequest webRequest = WebRequest.CreateHttp(url);
 
             webRequest.Method = "PUT";
-            // The header is assigned even when it is null or the deferred sentinel; PUTs are never
-            // queued for later.
-            webRequest.Headers[HttpRequestHeader.Authorization] = authHeader;
+            // The header is assigned even when it is null. PUTs are never queued for later, so
+            // without a user the deferred sentinel is not sent.
+            if (requestAppTokenLater != authHeader)
+            {
+                webRequest.Headers[HttpRequestHeader.Authorization] = authHeader;
+            }
 
             webRequest.ContentType = "text/plain";
 
@@ -439,17 +441,19 @@ namespace Microsoft.Xbox.Samples.Video.Services.Network
                                 actionToInvokeWhenResultIsAvailable(success, strResult);
                             }
                         }
-                        catch (Exception)
+                        catch (Exception exception)
                         {
                             // Disable to give exception when the upload is failed.
                             // let other operation succeed whentries are still available on the Hub Server
+                            actionToInvokeWhenResultIsAvailable(false, exception.Message);
                         }
                     }, null);
                 }
-                catch (Exception)
+                catch (Exception exception)
                 {
                     // Disable to give exception when the upload is failed.
                     // let other operation succeed whentries are still available on the Hub Server
+                    actionToInvokeWhenResultIsAvailable(false, exception.Message);
                 }
             }, null);
         }

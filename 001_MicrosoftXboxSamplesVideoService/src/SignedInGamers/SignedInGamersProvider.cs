@@ -132,11 +132,12 @@ namespace Microsoft.Xbox.Samples.Video.Services.SignedInGamers
 
         public void ShowUpsell()
         {
-            // The owner is looked up twice, so a sign-out between the two reads can make the
-            // second read null.
-            if (ApplicationOwnerUser != null)
+            // The owner is looked up once, so a sign-out cannot make it null between the check
+            // and the call.
+            ISignedInGamer appOwner = ApplicationOwnerUser;
+            if (appOwner != null)
             {
-                ApplicationOwnerUser.ShowUpSell();
+                appOwner.ShowUpSell();
             }
         }
 
@@ -225,6 +226,8 @@ namespace Microsoft.Xbox.Samples.Video.Services.SignedInGamers
             Messenger.Default.Unregister<XboxLiveUserSignedInMessage>(this, GamerSignInSignOutHandler);
             Messenger.Default.Unregister<XboxLiveUserSignedOutMessage>(this, GamerSignInSignOutHandler);
             Messenger.Default.Unregister<UserAuthenticatedMessage>(this, UserAuthenticatedHandler);
+            SignedInGamer.SignedIn -= SignedInGamer_SignedIn;
+            SignedInGamer.SignedOut -= SignedInGamer_SignedOut;
         }
 
         /// <summary>
@@ -293,8 +296,8 @@ namespace Microsoft.Xbox.Samples.Video.Services.SignedInGamers
         }
 
         /// <summary>
-        /// Returns false if no gamer is a child and also if reading any profile throws, so an error
-        /// reads as "no under-age gamers".
+        /// Returns false if no gamer is a child; if reading any profile throws, the age cannot be
+        /// known and the gamers count as under age.
         /// </summary>
         public bool HasUnderAgeGamers()
         {
@@ -316,6 +319,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.SignedInGamers
             }
             catch (Exception)
             {
+                return true;
             }
             return false;
         }

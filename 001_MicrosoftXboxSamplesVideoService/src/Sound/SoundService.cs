@@ -26,13 +26,14 @@ namespace Microsoft.Xbox.Samples.Video.Services.Sound
         }
 
         /// <summary>
-        /// The field is not cleared after disposal, so a later play would use the disposed effect.
+        /// The field is cleared after disposal, so a later play loads the effect again.
         /// </summary>
         public void StopService()
         {
             if (null != this.buttonBackSound)
             {
                 this.buttonBackSound.Dispose();
+                this.buttonBackSound = null;
             }
         }
 

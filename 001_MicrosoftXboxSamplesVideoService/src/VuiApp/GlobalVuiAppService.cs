@@ -67,7 +67,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.VuiApp
         /// <summary>
         /// Global grammar to be loaded to VUI bar.
         /// </summary>
-        private readonly VuiGrammar serviceGrammar = new VuiGrammar();
+        private VuiGrammar serviceGrammar = new VuiGrammar();
 
         private XboxApplicationFrame RootVisual
         {
@@ -88,6 +88,8 @@ namespace Microsoft.Xbox.Samples.Video.Services.VuiApp
 
             Messenger.Default.Unregister<XboxApplicationFrameLoadedMessage>(this, OnXboxApplicationFrameLoaded);
             Messenger.Default.Unregister<NavigatedMessage>(this, OnNavigatedMessage);
+            VuiCommands.GoBack.Executed -= OnGoBackOnExecuted;
+            Microsoft.Xbox.Controls.Localization.CultureChanged -= Localization_CultureChanged;
         }
 
         #endregion
@@ -131,12 +133,14 @@ namespace Microsoft.Xbox.Samples.Video.Services.VuiApp
             {
             }
 
+            // Removed first, so a repeated frame-loaded message leaves one handler.
+            Microsoft.Xbox.Controls.Localization.CultureChanged -= Localization_CultureChanged;
             Microsoft.Xbox.Controls.Localization.CultureChanged += Localization_CultureChanged;
         }
 
         /// <summary>
-        /// The culture change reloads the same grammar object, whose phrases were added in the
-        /// earlier culture's text; it is skipped when the bar is disabled or the language is
+        /// The culture change replaces the grammar and the home and search commands with ones in
+        /// the new culture's text; it is skipped when the bar is disabled or the language is
         /// unsupported.
         /// </summary>
         void Localization_CultureChanged(object sender, CultureChangedEventArgs e)
@@ -147,6 +151,10 @@ namespace Microsoft.Xbox.Samples.Video.Services.VuiApp
             }
 
             VuiBar.Current.StopRecognition();
+            VuiBar.Current.UnloadGrammar(serviceGrammar);
+            serviceGrammar = new VuiGrammar();
+            InitializeGoHomeCommand(serviceGrammar);
+            InitializeSearchCommand(serviceGrammar);
             VuiBar.Current.LoadGrammar(serviceGrammar);
             if (VuiIsSupported)
             {
@@ -191,9 +199,10 @@ namespace Microsoft.Xbox.Samples.Video.Services.VuiApp
 
         private void InitializeGoBackCommand()
         {
-            // GoBack is shared through VuiCommands; this handler is attached on every frame load,
-            // so a second load makes it run twice per spoken "back".
+            // GoBack is shared through VuiCommands and this runs on every frame load, so the
+            // handler is removed first to run once per spoken "back".
             VuiCommands.GoBack.Persistence = VuiPersistence.Temporary;
+            VuiCommands.GoBack.Executed -= OnGoBackOnExecuted;
             VuiCommands.GoBack.Executed += OnGoBackOnExecuted;
         }
 

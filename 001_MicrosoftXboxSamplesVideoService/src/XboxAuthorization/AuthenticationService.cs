@@ -255,7 +255,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.XboxAuthorization
                         {
                             // Set before the token fetch so the settings handler and
                             // RedirectToView see it and show the link success page instead of the
-                            // landing page.
+                            // landing page; the fetch clears it again when it fails.
                             this.firstTimeAssociation = true;
                             this.GetApplicationTokenFromContentProvider(this.SignedInGamerProvider.ApplicationOwnerUser.Gamertag, xboxAuthorizationToken, callback);
                         }
@@ -300,11 +300,13 @@ namespace Microsoft.Xbox.Samples.Video.Services.XboxAuthorization
                     }
                     else
                     {
+                        this.firstTimeAssociation = false;
                         callback.Invoke(AssociationResultsStatus.InvalidUserNamePassword);
                     }
                 }
                 else
                 {
+                    this.firstTimeAssociation = false;
                     callback.Invoke(AssociationResultsStatus.UnableToRetrieveApplicationToken);
                 }
             });
@@ -536,6 +538,13 @@ namespace Microsoft.Xbox.Samples.Video.Services.XboxAuthorization
             Messenger.Default.Unregister<UserInitializedMessage>(this, this.OnUserInitialized);
 
             Messenger.Default.Unregister<ApplicationStartupMessage>(this, this.OnApplicationStartupMessage);
+
+            // Cleared too, so the next sign-in after a restart subscribes again.
+            if (this.userSettingsDataRepository != null)
+            {
+                this.userSettingsDataRepository.UserSettingsAvailable -= this.UserSettingsDataRepository_UserSettingsAvailable;
+                this.userSettingsDataRepository = null;
+            }
         }
 
         /// <summary>
