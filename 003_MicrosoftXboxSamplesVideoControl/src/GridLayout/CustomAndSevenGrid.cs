@@ -212,9 +212,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
 
         public object CustomItemSource
         {
-            // Despite the object type, the getter reads the value back as IList, so a non-list
-            // value reads as null.
-            get { return GetValue(CustomItemSourceProperty) as IList; }
+            get { return GetValue(CustomItemSourceProperty); }
             set { SetValue(CustomItemSourceProperty, value); }
         }
 

@@ -133,6 +133,13 @@ namespace Microsoft.Xbox.Samples.Video.Controls.ParentalRating
 
         private void RequestImage(Uri imageToLoad)
         {
+            // No address clears the image.
+            if (imageToLoad == null)
+            {
+                this.ThumbnailSource = null;
+                return;
+            }
+
             // A new bitmap is built per request so events from an earlier bitmap are not mixed
             // with this one.
             BitmapImage imageSource = new BitmapImage(imageToLoad);
@@ -167,10 +174,14 @@ namespace Microsoft.Xbox.Samples.Video.Controls.ParentalRating
         void offthreadImage_ImageFailed(object sender, ExceptionRoutedEventArgs e)
         {
             // Retries after six seconds with the current Thumbnail, so a Uri changed in the
-            // meantime is used; this repeats on every failure with no limit.
+            // meantime is used; this repeats on every failure while the control is loaded, and
+            // Loaded requests the image again after an unload.
             DispatcherTimerHelper.On(TimeSpan.FromMilliseconds(6*1000), () =>
                 {
-                    ParentalControlledImage.ReRequestImage(this, this.Thumbnail);
+                    if (!this.NulledUriSource)
+                    {
+                        ParentalControlledImage.ReRequestImage(this, this.Thumbnail);
+                    }
                 });
         }
 

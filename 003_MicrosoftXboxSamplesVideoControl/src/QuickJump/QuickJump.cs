@@ -107,8 +107,9 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump
         {
             // Set just before this control writes SelectedIndex or SelectedItem itself, so the
             // change handler that runs as a result returns here instead of syncing back again. It
-            // is reset on that first skipped call, which means exactly one echo is swallowed. Any
-            // new write path has to set it right before the single property write it guards.
+            // is reset on that first skipped call, which means exactly one echo is swallowed, and
+            // cleared right after the write in case no change callback ran. Any new write path has
+            // to set it right before the single property write it guards.
             if (_isPropertyChangeDisabled)
             {
                 _isPropertyChangeDisabled = false;
@@ -140,11 +141,12 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump
                 // Setting SelectedIndex below re-enters DoSelectedIndexPropertyChange, which will
                 // see this flag, clear it and return. That keeps index and item from bouncing off
                 // each other. If SelectedIndex already equals newIndex, no change callback fires,
-                // and the flag stays set until the next selection change, which is then skipped.
+                // so the flag is cleared after the write.
                 _isPropertyChangeDisabled = true;
                 // A null new value maps to index 0. In design mode an item that is not found
                 // leaves newIndex at -1 and it is written through as is.
                 SelectedIndex = newIndex;
+                _isPropertyChangeDisabled = false;
                 SelectedValue = SelectedItem;
                 OnSelectedItemChanged(new RoutedPropertyChangedEventArgs<object>(oldValue, newValue));
             }
@@ -219,6 +221,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump
                 // The bounds test above only guards the non-design path. In design mode this
                 // indexer receives the unchecked value.
                 SelectedItem = ItemsSource[newValue];
+                _isPropertyChangeDisabled = false;
                 SelectedValue = SelectedItem;
                 OnSelectedIndexChanged(new RoutedPropertyChangedEventArgs<int>(oldValue, newValue));
             }
@@ -625,6 +628,13 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump
 
         private void UpdateThumbState()
         {
+            // Before the template is applied there is no slider; OnApplyTemplate updates the
+            // thumb once it exists.
+            if (_quickJumpSlider == null)
+            {
+                return;
+            }
+
             // While the user is scrubbing, the slider owns the position. Writing the position back
             // would fight the drag, so only the label is refreshed.
             if (!_quickJumpSlider.IsScrubbing)
@@ -668,9 +678,8 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump
             }
             else
             {
-                // SelectedItem is assumed non-null here. UpdateQuickJumpLayout assigns a default
-                // item before calling UpdateThumbState.
-                _quickJumpSlider.ThumbLabel = SelectedItem.ToString();
+                // A cleared selection shows no label.
+                _quickJumpSlider.ThumbLabel = SelectedItem != null ? SelectedItem.ToString() : string.Empty;
             }
         }
 
@@ -766,6 +775,12 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump
             // If BaseWidth is an integer type, this is integer division, so the width per item is
             // truncated.
             var segmentWidth = (_quickJumpSlider.BaseWidth / ItemsSource.Count);
+
+            // A single favourite has no pair to compare, so it stands as its own group.
+            if (FavoriteMarkerItemsIndicies.Count == 1)
+            {
+                groupedFavoriteMarkerItems.Add(FavoriteMarkerItemsIndicies[0]);
+            }
 
             for (int i = 0, j = FavoriteMarkerItemsIndicies.Count - 1; i < j; i++)
             {
@@ -874,9 +889,10 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump
         private void UpdateVisualState(bool useTransitions)
         {
             // The zoom state follows the slider's own scrubbing flag. IsJumping is bound to that
-            // flag one-way, so the two always agree.
+            // flag one-way, so the two always agree. Before the template there is no slider, and
+            // the state is zoomed out.
             VisualStateManager.GoToState(this,
-                                         _quickJumpSlider.IsScrubbing ? STATE_ZoomedIn : STATE_ZoomedOut,
+                                         _quickJumpSlider != null && _quickJumpSlider.IsScrubbing ? STATE_ZoomedIn : STATE_ZoomedOut,
                                          useTransitions);
             if (IsOpen)
             {

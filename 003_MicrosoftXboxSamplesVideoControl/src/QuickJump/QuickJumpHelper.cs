@@ -70,7 +70,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump
             startTime = startTime.AddHours(startDateTime.Hour);
 
             // Extend the last item to the final half hour of the day on which the duration ends.
-            DateTime endTime = startTime.Add(duration).Date.AddHours(23).AddMinutes(30);
+            DateTime endTime = startDateTime.Add(duration).Date.AddHours(23).AddMinutes(30);
 
             // Generate the displayed items in half-hour blocks.
             for (DateTime time = startTime; time <= endTime; time = time.Add(TimeSpan.FromMinutes(30)))

@@ -180,9 +180,8 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump{
 		}
 
 		/// <summary>
-		/// This default collection lives in the metadata, so every slider that never sets
-		/// SegmentMarkers shares the same instance; adding to it through one control shows on all
-		/// of them.
+		/// This default collection lives in the metadata and would be shared, so each slider sets
+		/// its own collection in its constructor.
 		/// </summary>
 		public static readonly DependencyProperty SegmentMarkersProperty =
 			DependencyProperty.Register("SegmentMarkers", typeof(ObservableCollection<NuiTimelineMarker>), typeof(QuickJumpSlider),
@@ -325,6 +324,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump{
 			// Loaded calls ApplyTemplate itself so the parts exist even when no layout pass has
 			// applied the template yet.
 			DefaultStyleKey = typeof(QuickJumpSlider);
+			SegmentMarkers = new ObservableCollection<NuiTimelineMarker>();
 			Loaded += new RoutedEventHandler(QuickJumpSlider_Loaded);
 		}
 

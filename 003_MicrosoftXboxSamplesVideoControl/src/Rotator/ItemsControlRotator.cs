@@ -314,9 +314,18 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
 
             if (this.transitioningContentControl != null)
             {
-                // The template may be applied after ItemTemplate was set, so the current template
-                // is copied into the new part here.
+                // The template may be applied after ItemTemplate or ItemsSource was set, so the
+                // current template and list are copied into the new part here.
                 this.transitioningContentControl.ContentTemplate = this.ItemTemplate;
+                if (this.ItemsSource != null)
+                {
+                    this.transitioningContentControl.ContentList = this.ItemsSource;
+                }
+            }
+
+            if (this.emptyMessageTextBlock != null && this.ItemsSource != null)
+            {
+                this.emptyMessageTextBlock.Visibility = this.ItemsSource.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -393,7 +402,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
         /// <summary>
         /// Identifies the <see cref="AllowRotationWithFocus"/> dependency property
         /// </summary>
-        public static readonly DependencyProperty AllowRotationWithFocusProperty = DependencyProperty.Register("AllowRotationWithFocus", typeof(bool), typeof(ItemsControlRotator), new PropertyMetadata(null));
+        public static readonly DependencyProperty AllowRotationWithFocusProperty = DependencyProperty.Register("AllowRotationWithFocus", typeof(bool), typeof(ItemsControlRotator), new PropertyMetadata(false));
 
         /// <summary>
         /// Gets or sets the control item template
@@ -457,7 +466,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
         private void SetSelectedStateItem()
         {
             // Every indicator is cleared and then the selected one is set, so at most one is
-            // marked. SelectedIndex is used directly as an index into AllStates.
+            // marked. An item added to the list after its indicators were made has none.
             if (this.AllStates != null && this.AllStates.Count > 0)
             {
                 foreach (SelectedItemIndicator item in this.AllStates)
@@ -465,7 +474,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
                     item.IsSelected = false;
                 }
 
-                var selectedItem = this.AllStates[this.SelectedIndex] as SelectedItemIndicator;
+                var selectedItem = this.SelectedIndex < this.AllStates.Count ? this.AllStates[this.SelectedIndex] as SelectedItemIndicator : null;
                 if (selectedItem != null)
                 {
                     selectedItem.IsSelected = true;

@@ -1,6 +1,7 @@
 namespace Microsoft.Xbox.Samples.Video.Controls.Vui
 {
     using System;
+    using System.Collections.Generic;
     using System.Windows.Input;
     using Microsoft.Xbox.Controls;
     using Microsoft.Xbox.Samples.Video.Common.Resources;
@@ -13,6 +14,11 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Vui
     /// </summary>
     public class VuiUtils
     {
+        /// <summary>
+        /// The grammar AddPhraseToGrammar loaded for each semantic value.
+        /// </summary>
+        private static readonly Dictionary<string, VuiGrammar> loadedGrammars = new Dictionary<string, VuiGrammar>();
+
         /// <summary>
         /// Creates a VUI Command with a localized key
         /// </summary>
@@ -87,9 +93,10 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Vui
         public static void AddPhraseToGrammar(string semanticValue, string displayText)
         {
             // A new grammar holding one phrase is built each call, so every command loads its own
-            // grammar.
+            // grammar; it is kept by semantic value for RemovePhraseFromGrammar.
             VuiGrammar grammar = new VuiGrammar();
             grammar.AddPhrase(displayText, semanticValue);
+            loadedGrammars[semanticValue] = grammar;
 
             if (!grammar.IsLoaded)
             {
@@ -111,13 +118,11 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Vui
         /// <param name="displayText">Display Text</param>
         public static void RemovePhraseFromGrammar(string semanticValue, string displayText)
         {
-            // Built fresh exactly as in AddPhraseToGrammar; unloading happens only when this new
-            // instance reports IsLoaded.
-            VuiGrammar grammar = new VuiGrammar();
-            grammar.AddPhrase(displayText, semanticValue);
-
-            if (grammar.IsLoaded)
+            // The grammar AddPhraseToGrammar loaded for this semantic value is unloaded.
+            VuiGrammar grammar;
+            if (loadedGrammars.TryGetValue(semanticValue, out grammar) && grammar.IsLoaded)
             {
+                loadedGrammars.Remove(semanticValue);
                 VuiBar.Current.StopRecognition();
                 VuiBar.Current.UnloadGrammar(grammar);
                 if (GlobalVuiAppService.VuiIsSupported)

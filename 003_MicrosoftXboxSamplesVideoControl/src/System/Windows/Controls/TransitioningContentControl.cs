@@ -95,7 +95,7 @@ namespace System.Windows.Controls
             if (null != PresentationSites && PresentationSites.Length > 0)
             {
                 // CurrentIndex always refers to an existing presenter because StartTransition
-                // rejects indices outside ContentList.
+                // rejects indices outside the presenters, and a new list starts again at 0.
                 return PresentationSites[CurrentIndex];
             }
             return null;
@@ -110,9 +110,10 @@ namespace System.Windows.Controls
             if (PresentationSites != null && PresentationSites.Length > 0)
             {
                 // 1. Do the index bounds checking here
-                if (newIndex >= this.ContentList.Count || newIndex < 0)
+                if (newIndex >= this.PresentationSites.Length || newIndex < 0)
                 {
-                    // Out-of-range indices are ignored, so the current item and state stay
+                    // Out-of-range indices, including items added to the list after the
+                    // presenters were built, are ignored, so the current item and state stay
                     // unchanged.
                     return;
                 }
@@ -330,6 +331,9 @@ namespace System.Windows.Controls
             }
 
             //5. Do animating (transition)
+            // The indices of the earlier list may lie past the end of this one.
+            control.CurrentIndex = 0;
+            control.LastIndex = 0;
             control.StartTransition(0);
         }
 
