@@ -109,7 +109,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.Navigation
         {
             // Reported on every navigation so the legend can change its hints; a page that is not
             // an IRefAppNavigationItem sends null, and the legend then changes nothing.
-            IRefAppNavigationItem navigationItem = ((ContentControl)RootVisual).Content as IRefAppNavigationItem;
+            IRefAppNavigationItem navigationItem = RootVisual.Content as IRefAppNavigationItem;
             Messenger.Default.Send(new NavigatedMessage(navigationItem));
         }
 
@@ -173,7 +173,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.Navigation
 
             // A page whose back action is to go home, such as a deep-linked page, goes home even
             // without back history.
-            IRefAppNavigationItem currentItem = ((ContentControl)RootVisual).Content as IRefAppNavigationItem;
+            IRefAppNavigationItem currentItem = RootVisual.Content as IRefAppNavigationItem;
             if (RootVisual.CanGoBack || (currentItem != null && currentItem.BackActionValue == BackAction.NavigateHome))
             {
                 this.GoBack(msg.Steps);
@@ -191,7 +191,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.Navigation
         /// <param name="steps">The steps to navigate back.</param>
         private void GoBack(int steps = 1)
         {
-            IRefAppNavigationItem currentItem = ((ContentControl)RootVisual).Content as IRefAppNavigationItem;
+            IRefAppNavigationItem currentItem = RootVisual.Content as IRefAppNavigationItem;
 
             //
             // Handles scenarios of navigating back and app exiting at specific places, like browse results with no page history,
@@ -218,13 +218,13 @@ namespace Microsoft.Xbox.Samples.Video.Services.Navigation
             // pages taken off the stack does not pile up.
             for (int i = 0; i < steps; i++)
             {
-                IDisposablePage page = ((ContentControl)RootVisual).Content as IDisposablePage;
+                IDisposablePage page = RootVisual.Content as IDisposablePage;
                 if (page != null)
                 {
                     page.DisposePage();
                 }
 
-                Page mainPage = ((ContentControl)RootVisual).Content as Page;
+                Page mainPage = RootVisual.Content as Page;
                 if (mainPage != null)
                 {
                     // Clear out off-line cached data prior to navigating away.

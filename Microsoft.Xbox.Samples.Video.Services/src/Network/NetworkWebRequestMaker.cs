@@ -174,7 +174,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.Network
         {
             // Runs on the UI dispatcher. The queue is copied and cleared under the lock, so
             // requests queued again while the snapshot replays wait for the next retry.
-            DispatcherHelper.BeginInvoke((Action)(() =>
+            DispatcherHelper.BeginInvoke(() =>
             {
                 NetworkRequest[] requestsToRetry;
 
@@ -203,7 +203,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.Network
                         FetchUrlImpl(request.RetryCount, request.Url, authHeader, request.TypeToFetch, request.ActionToInvokeWhenResultIsAvailable, request.ActionToInvokeWhenFetchFails);
                     }
                 }
-            }));
+            });
         }
 
         [Inject]

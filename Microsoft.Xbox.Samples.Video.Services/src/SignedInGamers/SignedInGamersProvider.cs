@@ -292,7 +292,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.SignedInGamers
         {
             // Authentication messages may arrive off the UI thread, so the locale update is moved
             // onto the dispatcher.
-            DispatcherHelper.BeginInvoke(new Action(() => GamerSignInSignOutHandler(msg)));
+            DispatcherHelper.BeginInvoke(() => GamerSignInSignOutHandler(msg));
         }
 
         /// <summary>

@@ -474,7 +474,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.XboxAuthorization
         public void RedirectToView(bool alwaysNavigate, bool success)
         {
             // Check to see if the last redirected user is different then the current authenticated user. If so we always navigate.
-            if (this.LastRedirectedUser == null || (object)this.LastRedirectedUser != (object)this.AuthenticatedUserRepository.AuthenticatedUser)
+            if (this.LastRedirectedUser == null || this.LastRedirectedUser != this.AuthenticatedUserRepository.AuthenticatedUser)
             {
                 this.LastRedirectedUser = this.AuthenticatedUserRepository.AuthenticatedUser;
                 alwaysNavigate = true;
