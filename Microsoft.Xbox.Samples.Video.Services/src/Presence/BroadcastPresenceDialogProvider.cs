@@ -95,15 +95,13 @@ namespace Microsoft.Xbox.Samples.Video.Services.Presence
             {
                 VideoSharing.ConfirmationCompleted -= VideoSharing_ConfirmationCompleted;
 
-                Action func =
+                // The callback gets IsEnabled and the original user state, delivered on the UI
+                // thread.
+                DispatcherHelper.BeginInvokeAtEndOfUiQueue(
                     () =>
                         {
                             userStateStruct.Callback(e.IsEnabled, userStateStruct.UserState);
-                        };
-
-                // The callback gets IsEnabled and the original user state, delivered on the UI
-                // thread.
-                DispatcherHelper.BeginInvokeAtEndOfUiQueue(func);
+                        });
             }
         }
     }

@@ -42,16 +42,14 @@ namespace Microsoft.Xbox.Samples.Video.Services.VuiApp
                         TargetCommand = phrase.Value
                     };
 
-                    VuiCommand tempCommand = newCommand;
-
                     // Contains relies on VuiCommand equality. A fresh instance may never equal an
                     // existing one, in which case duplicate phrases would still be added.
-                    if (!this.customViewVuiCommands.Contains(tempCommand) &&
-                       !VuiBar.Current.PrimaryCommands.Contains(tempCommand) &&
-                       !VuiBar.Current.SecondaryCommands.Contains(tempCommand) )
+                    if (!this.customViewVuiCommands.Contains(newCommand) &&
+                       !VuiBar.Current.PrimaryCommands.Contains(newCommand) &&
+                       !VuiBar.Current.SecondaryCommands.Contains(newCommand) )
                     {
                         newGrammar.AddPhrase(phraseKey, phraseKey);
-                        this.customViewVuiCommands.Add(tempCommand);
+                        this.customViewVuiCommands.Add(newCommand);
                     }
                 }
 

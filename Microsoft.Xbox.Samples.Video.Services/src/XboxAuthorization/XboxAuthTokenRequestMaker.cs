@@ -39,9 +39,7 @@ namespace Microsoft.Xbox.Samples.Video.Services.XboxAuthorization
 
             if (args.Token != null)
             {
-                var result =
-                    new XboxAuthorizationToken { Xuid = (long)args.Token.UserId, SamlToken = args.Token.GetBytes() };
-                callback(result);
+                callback(new XboxAuthorizationToken { Xuid = (long)args.Token.UserId, SamlToken = args.Token.GetBytes() });
             }
             else
             {
