@@ -325,7 +325,7 @@ namespace Microsoft.Xbox.Samples.Video.Common.Resources
         {
             get
             {
-                return RuntimeHelpers.GetLocale() == 36; /*XC_LOCALE_EN_US*/
+                return RuntimeHelpers.GetLocale() == (uint)RuntimeHelpers.Locale.US;
             }
         }
 
