@@ -12,7 +12,7 @@ namespace Microsoft.Xbox.Samples.Video.Common.Helpers
         public MessageBoxHelper()
         {
             this.ButtonStrings = new List<string>();
-            this.Icon = this.Icon = MessageBoxIcon.None;
+            this.Icon = MessageBoxIcon.None;
         }
 
         public string Title { get; set; }

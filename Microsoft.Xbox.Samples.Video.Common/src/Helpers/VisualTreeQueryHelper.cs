@@ -59,7 +59,7 @@ namespace Microsoft.Xbox.Samples.Video.Common.Helpers
                 return null;
             }
 
-            return (Control)control;
+            return control;
         }
 
         /// <summary>
