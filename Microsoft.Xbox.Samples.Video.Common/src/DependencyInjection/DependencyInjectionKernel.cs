@@ -68,8 +68,7 @@ namespace Microsoft.Xbox.Samples.Video.Common.DependencyInjection
 
         public bool IsMapped(Type t)
         {
-            var isMapped = this.serviceMap.ContainsKey(t) || this.typeMap.ContainsKey(t) || this.nameMap.ContainsKey(t.AssemblyQualifiedName);
-            return isMapped;
+            return this.serviceMap.ContainsKey(t) || this.typeMap.ContainsKey(t) || this.nameMap.ContainsKey(t.AssemblyQualifiedName);
         }
 
         public T Get<T>() where T : class
@@ -110,7 +109,6 @@ namespace Microsoft.Xbox.Samples.Video.Common.DependencyInjection
 
             if (this.nameMap.TryGetValue(tGet.AssemblyQualifiedName, out stringGet))
             {
-                var specificTypeName = tGet;
                 // An unresolvable name gives null here, and CreateInstance below then throws for
                 // that type.
                 var generalImplementationType = Type.GetType(stringGet);
@@ -118,9 +116,9 @@ namespace Microsoft.Xbox.Samples.Video.Common.DependencyInjection
                 // The name entry is consumed. An existing type mapping for the same type takes
                 // precedence over it.
                 this.nameMap.Remove(tGet.AssemblyQualifiedName);
-                if (!this.typeMap.ContainsKey(specificTypeName))
+                if (!this.typeMap.ContainsKey(tGet))
                 {
-                    this.typeMap.Add(specificTypeName, generalImplementationType);
+                    this.typeMap.Add(tGet, generalImplementationType);
                 }
             }
 

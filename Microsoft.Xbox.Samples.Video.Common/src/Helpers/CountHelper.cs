@@ -16,9 +16,7 @@ namespace Microsoft.Xbox.Samples.Video.Common.Helpers
 
             itemToken = Localization.GetByLocalizationKey(itemToken);
             // A count of 3 gives "3 " followed by the localized plural text.
-            string countString = string.Format("{0} {1}", count, itemToken);
-
-            return countString;
+            return string.Format("{0} {1}", count, itemToken);
         }
     }
 }

@@ -70,8 +70,7 @@ namespace Microsoft.Xbox.Samples.Video.Common.InversionOfControl
         {
             // Reuses an existing TTo instance so several interfaces mapped to one class share it.
             TTo singleton = default(TTo);
-            object possibleSingletonObject;
-            possibleSingletonObject = container.GetServiceOrSingleton(typeof(TTo));
+            object possibleSingletonObject = container.GetServiceOrSingleton(typeof(TTo));
             if (possibleSingletonObject != null)
             {
                 singleton = possibleSingletonObject as TTo;
@@ -109,9 +108,8 @@ namespace Microsoft.Xbox.Samples.Video.Common.InversionOfControl
         public static T Get<T>() where T : class
         {
             CheckAccess();
-            
-            T t = container.Get<T>();
-            return t;
+
+            return container.Get<T>();
         }
 
         public static object Get(Type type)
