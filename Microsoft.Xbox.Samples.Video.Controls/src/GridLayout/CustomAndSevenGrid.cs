@@ -386,56 +386,56 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
         public static readonly DependencyProperty Item0Property = DependencyProperty.Register("Item0", typeof(object), typeof(CustomAndSevenGrid), new PropertyMetadata(null));
         public object Item0
         {
-            get { return (object)GetValue(Item0Property); }
+            get { return GetValue(Item0Property); }
             set { SetValue(Item0Property, value); }
         }
 
         public static readonly DependencyProperty Item1Property = DependencyProperty.Register("Item1", typeof(object), typeof(CustomAndSevenGrid), new PropertyMetadata(null));
         public object Item1
         {
-            get { return (object)GetValue(Item1Property); }
+            get { return GetValue(Item1Property); }
             set { SetValue(Item1Property, value); }
         }
 
         public static readonly DependencyProperty Item2Property = DependencyProperty.Register("Item2", typeof(object), typeof(CustomAndSevenGrid), new PropertyMetadata(null));
         public object Item2
         {
-            get { return (object)GetValue(Item2Property); }
+            get { return GetValue(Item2Property); }
             set { SetValue(Item2Property, value); }
         }
 
         public static readonly DependencyProperty Item3Property = DependencyProperty.Register("Item3", typeof(object), typeof(CustomAndSevenGrid), new PropertyMetadata(null));
         public object Item3
         {
-            get { return (object)GetValue(Item3Property); }
+            get { return GetValue(Item3Property); }
             set { SetValue(Item3Property, value); }
         }
 
         public static readonly DependencyProperty Item4Property = DependencyProperty.Register("Item4", typeof(object), typeof(CustomAndSevenGrid), new PropertyMetadata(null));
         public object Item4
         {
-            get { return (object)GetValue(Item4Property); }
+            get { return GetValue(Item4Property); }
             set { SetValue(Item4Property, value); }
         }
 
         public static readonly DependencyProperty Item5Property = DependencyProperty.Register("Item5", typeof(object), typeof(CustomAndSevenGrid), new PropertyMetadata(null));
         public object Item5
         {
-            get { return (object)GetValue(Item5Property); }
+            get { return GetValue(Item5Property); }
             set { SetValue(Item5Property, value); }
         }
 
         public static readonly DependencyProperty Item6Property = DependencyProperty.Register("Item6", typeof(object), typeof(CustomAndSevenGrid), new PropertyMetadata(null));
         public object Item6
         {
-            get { return (object)GetValue(Item6Property); }
+            get { return GetValue(Item6Property); }
             set { SetValue(Item6Property, value); }
         }
 
         public static readonly DependencyProperty Item7Property = DependencyProperty.Register("Item7", typeof(object), typeof(CustomAndSevenGrid), new PropertyMetadata(null));
         public object Item7
         {
-            get { return (object)GetValue(Item7Property); }
+            get { return GetValue(Item7Property); }
             set { SetValue(Item7Property, value); }
         }
 

@@ -367,49 +367,49 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
 
         public object Item0
         {
-            get { return (object)GetValue(Item0Property); }
+            get { return GetValue(Item0Property); }
             set { SetValue(Item0Property, value); }
         }
 
         public object Item1
         {
-            get { return (object)GetValue(Item1Property); }
+            get { return GetValue(Item1Property); }
             set { SetValue(Item1Property, value); }
         }
 
         public object Item2
         {
-            get { return (object)GetValue(Item2Property); }
+            get { return GetValue(Item2Property); }
             set { SetValue(Item2Property, value); }
         }
 
         public object Item3
         {
-            get { return (object)GetValue(Item3Property); }
+            get { return GetValue(Item3Property); }
             set { SetValue(Item3Property, value); }
         }
 
         public object Item4
         {
-            get { return (object)GetValue(Item4Property); }
+            get { return GetValue(Item4Property); }
             set { SetValue(Item4Property, value); }
         }
 
         public object Item5
         {
-            get { return (object)GetValue(Item5Property); }
+            get { return GetValue(Item5Property); }
             set { SetValue(Item5Property, value); }
         }
 
         public object Item6
         {
-            get { return (object)GetValue(Item6Property); }
+            get { return GetValue(Item6Property); }
             set { SetValue(Item6Property, value); }
         }
 
         public object Item7
         {
-            get { return (object)GetValue(Item7Property); }
+            get { return GetValue(Item7Property); }
             set { SetValue(Item7Property, value); }
         }
 

@@ -45,7 +45,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump{
 		/// </summary>
 		public object RangeLabelStart
 		{
-			get { return (object)GetValue(RangeLabelStartProperty); }
+			get { return GetValue(RangeLabelStartProperty); }
 			set { SetValue(RangeLabelStartProperty, value); }
 		}
 
@@ -57,7 +57,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump{
 		/// </summary>
 		public object RangeLabelEnd
 		{
-			get { return (object)GetValue(RangeLabelEndProperty); }
+			get { return GetValue(RangeLabelEndProperty); }
 			set { SetValue(RangeLabelEndProperty, value); }
 		}
 
@@ -70,7 +70,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump{
 		/// </summary>
 		public object ThumbLabel
 		{
-			get { return (object)GetValue(ThumbLabelProperty); }
+			get { return GetValue(ThumbLabelProperty); }
 			set { SetValue(ThumbLabelProperty, value); }
 		}
 
@@ -138,7 +138,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump{
 		/// applied; a value set from outside would remove that binding.
 		/// </summary>
 		public static readonly DependencyProperty BaseWidthProperty =
-			DependencyProperty.Register("BaseWidth", typeof(double), typeof(QuickJumpSlider), new PropertyMetadata((double)0.0));
+			DependencyProperty.Register("BaseWidth", typeof(double), typeof(QuickJumpSlider), new PropertyMetadata(0.0));
 
 		/// <summary>
 		/// Scrubbing state, which is proxied from the properties in the NuiTimeline.
