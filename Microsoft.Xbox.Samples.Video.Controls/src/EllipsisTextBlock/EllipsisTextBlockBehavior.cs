@@ -231,12 +231,12 @@ namespace Microsoft.Xbox.Samples.Video.Controls.EllipsisTextBlock
 			}
 
 			StringBuilder text = new StringBuilder();
-			string temp;
+			string previousText;
 			// Words are added one at a time, measuring after each, until the text stops fitting in
 			// either direction.
 			foreach (var word in this.words)
 			{
-				temp = this.AssociatedObject.Text;
+				previousText = this.AssociatedObject.Text;
 
 				if (text.Length > 0)
 				{
@@ -272,7 +272,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.EllipsisTextBlock
 
 					// If no cut of the word fits, the text before this word is restored, which is
 					// the last text that fit.
-					this.AssociatedObject.Text = temp;
+					this.AssociatedObject.Text = previousText;
 
 					return;
 				}

@@ -10,7 +10,7 @@ using Microsoft.Xbox.Samples.Video.Common.Resources;
 using Localization = Microsoft.Xbox.Samples.Video.Common.Resources.Localization;
 using Microsoft.Xbox.Samples.Video.Controls.GamePad;
 using Microsoft.Xbox.Samples.Video.Services.Messages;
-using Buttons = System.Windows.Controls.Button;
+using Button = System.Windows.Controls.Button;
 
 namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
 {
@@ -138,7 +138,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
             else
             {
                 // Save the focused element index when focus is on a Button
-                if (e.OriginalSource is Buttons)
+                if (e.OriginalSource is Button)
                 {
                     SaveFocusIndex();
                 }

@@ -218,10 +218,10 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
         /// </summary>
         private static void OnItemsSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var buttonControl = d as LargeAndTwoByTwoGrid;
-            if (buttonControl != null)
+            var grid = d as LargeAndTwoByTwoGrid;
+            if (grid != null)
             {
-                buttonControl.AttemptToBuildGridUi();
+                grid.AttemptToBuildGridUi();
             }
         }
 
@@ -236,10 +236,10 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
 
         private static void OnItemTemplatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var buttonControl = d as LargeAndTwoByTwoGrid;
-            if (buttonControl != null)
+            var grid = d as LargeAndTwoByTwoGrid;
+            if (grid != null)
             {
-                buttonControl.AttemptToBuildGridUi();
+                grid.AttemptToBuildGridUi();
             }
         }
 
@@ -429,10 +429,10 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
         /// </summary>
         private static void OverflowPageTitleKeyPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var buttonControl = d as LargeAndTwoByTwoGrid;
-            if (buttonControl != null)
+            var grid = d as LargeAndTwoByTwoGrid;
+            if (grid != null)
             {
-                buttonControl.OverflowPageTitle = Localization.GetByLocalizationKey(e.NewValue as string);
+                grid.OverflowPageTitle = Localization.GetByLocalizationKey(e.NewValue as string);
             }
         }
         #endregion

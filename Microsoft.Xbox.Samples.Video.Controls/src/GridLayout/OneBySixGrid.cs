@@ -46,7 +46,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
     public class OneBySixGrid : Control, IFocusDestination, IDoNotRegister
     {
         private Control button0;
-        private Control button7;
+        private Control button5;
         protected ButtonBase moreButton;
 
         /// <summary>
@@ -154,10 +154,10 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
             base.OnApplyTemplate();
             
             button0 = GetTemplateChild("btn0") as Control;
-            button7 = GetTemplateChild("btn5") as Control;
-            if (button7 != null)
+            button5 = GetTemplateChild("btn5") as Control;
+            if (button5 != null)
             {
-                button7.GotFocus += this.Button7GotFocus;
+                button5.GotFocus += this.Button5GotFocus;
             }
 
             moreButton = GetTemplateChild("btnMore") as ButtonBase;
@@ -195,7 +195,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
         /// </summary>
         /// <param name="sender">object</param>
         /// <param name="e">RoutedEventArgs</param>
-        private void Button7GotFocus(object sender, RoutedEventArgs e)
+        private void Button5GotFocus(object sender, RoutedEventArgs e)
         {
             // When the btn5 slot receives focus while the "more" button is shown, focus is
             // redirected to the "more" button.
@@ -228,10 +228,10 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
         /// </summary>
         private static void OnItemsSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var buttonControl = d as OneBySixGrid;
-            if (buttonControl != null)
+            var grid = d as OneBySixGrid;
+            if (grid != null)
             {
-                buttonControl.AttemptToBuildGridUi();
+                grid.AttemptToBuildGridUi();
             }
         }
 
@@ -249,10 +249,10 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
         /// </summary>
         private static void OnItemTemplatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var buttonControl = d as OneBySixGrid;
-            if (buttonControl != null)
+            var grid = d as OneBySixGrid;
+            if (grid != null)
             {
-                buttonControl.AttemptToBuildGridUi();
+                grid.AttemptToBuildGridUi();
             }
         }
 
@@ -457,10 +457,10 @@ namespace Microsoft.Xbox.Samples.Video.Controls.GridLayout
         /// </summary>
         private static void OverflowPageTitleKeyPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var buttonControl = d as OneBySixGrid;
-            if (buttonControl != null)
+            var grid = d as OneBySixGrid;
+            if (grid != null)
             {
-                buttonControl.OverflowPageTitle = Localization.GetByLocalizationKey(e.NewValue as string);
+                grid.OverflowPageTitle = Localization.GetByLocalizationKey(e.NewValue as string);
             }
         }
         #endregion

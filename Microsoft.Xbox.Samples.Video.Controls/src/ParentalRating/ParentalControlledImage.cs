@@ -17,7 +17,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.ParentalRating
         /// Defaults to null so no visual state is chosen until a value is known; the template's
         /// initial state shows until then.
         /// </summary>
-        public static readonly DependencyProperty IsBlockedProperty = DependencyProperty.Register("IsBlocked", typeof(bool?), typeof(ParentalControlledImage), new PropertyMetadata(null, OnIsBlockedPropertyPropertyChanged));
+        public static readonly DependencyProperty IsBlockedProperty = DependencyProperty.Register("IsBlocked", typeof(bool?), typeof(ParentalControlledImage), new PropertyMetadata(null, OnIsBlockedPropertyChanged));
         
         public ParentalControlledImage()
         {
@@ -64,7 +64,7 @@ namespace Microsoft.Xbox.Samples.Video.Controls.ParentalRating
             base.OnApplyTemplate();
         }
 
-        private static void OnIsBlockedPropertyPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void OnIsBlockedPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // A null new value is ignored, so the last applied state stays in place.
             if (e.NewValue != e.OldValue && e.NewValue != null)

@@ -101,9 +101,9 @@ namespace Microsoft.Xbox.Samples.Video.Controls.QuickJump
                     // Items other than DateTime are skipped, so a mixed list keeps its indices.
                     if (itemsList[i] is DateTime)
                     {
-                        DateTime state = (DateTime)itemsList[i];
+                        DateTime dateTime = (DateTime)itemsList[i];
                         // Only midnight items are marked, one per day boundary in the list.
-                        if (state.Hour == 0 && state.Minute == 0)
+                        if (dateTime.Hour == 0 && dateTime.Minute == 0)
                         {
                             indices.Add(i);
                         }

@@ -168,12 +168,11 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
                 if (movementAmount > 0.5d)
                 {
                     var ticksNow = DateTime.Now.Ticks;
-                    // Despite its name, this is the time since the hold started, measured in ticks
-                    // of 100 ns.
-                    var millisecondsHeld = new TimeSpan(ticksNow - this.ticksWhenHeldStarted);
+                    // The time since the hold started.
+                    var timeHeld = new TimeSpan(ticksNow - this.ticksWhenHeldStarted);
                     // Time since the last repeat step; it only means something once
                     // ticksWhenLastHeldIncrement is non-zero.
-                    var thumbstickShouldReset = new TimeSpan(ticksNow - this.ticksWhenLastHeldIncrement);
+                    var timeSinceLastIncrement = new TimeSpan(ticksNow - this.ticksWhenLastHeldIncrement);
 
                     // The first push past the dead zone steps once right away and starts the hold
                     // timer. Later events while the stick stays pushed only step through the
@@ -192,13 +191,13 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
                         this.ticksWhenHeldStarted = ticksNow;
                         this.thumbStickDirectionHeld = true;
                     }
-                    else if (this.thumbStickDirectionHeld && this.ticksWhenLastHeldIncrement == 0L && millisecondsHeld.TotalMilliseconds >= 500d)
+                    else if (this.thumbStickDirectionHeld && this.ticksWhenLastHeldIncrement == 0L && timeHeld.TotalMilliseconds >= 500d)
                     {
                         this.ticksWhenLastHeldIncrement = ticksNow;
                         this.SelectedIndex = this.transitioningContentControl.IncrementDisplayItemBy((int)Math.Round(movementAmount / e.XPosition, 0));
                         this.Focus();
                     }
-                    else if (this.thumbStickDirectionHeld && this.ticksWhenLastHeldIncrement != 0L && thumbstickShouldReset.TotalMilliseconds >= 200d)
+                    else if (this.thumbStickDirectionHeld && this.ticksWhenLastHeldIncrement != 0L && timeSinceLastIncrement.TotalMilliseconds >= 200d)
                     {
                         this.ticksWhenLastHeldIncrement = ticksNow;
                         this.SelectedIndex = this.transitioningContentControl.IncrementDisplayItemBy((int)Math.Round(movementAmount / e.XPosition, 0));

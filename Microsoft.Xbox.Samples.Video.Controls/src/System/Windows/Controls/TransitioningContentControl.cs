@@ -242,21 +242,21 @@ namespace System.Windows.Controls
             // Throws DivideByZeroException when increments is 0; otherwise gives -1 or +1.
             this.Direction = Math.Abs(increments) / increments;
 
-            int temp = this.CurrentIndex + increments; // our NewIndex
-            if (Math.Abs(temp) >= this.ContentList.Count)
+            int newIndex = this.CurrentIndex + increments;
+            if (Math.Abs(newIndex) >= this.ContentList.Count)
             {
                 // Wraps large steps, for example with 5 items and CurrentIndex 3, +4 gives 7 then
                 // 2.
-                temp = temp % this.ContentList.Count;
+                newIndex = newIndex % this.ContentList.Count;
             }
-            if (temp < 0)
+            if (newIndex < 0)
             {
                 // Negative results wrap to the end, for example 0 - 1 gives -1 then 4 with 5
                 // items.
-                temp += this.ContentList.Count;
+                newIndex += this.ContentList.Count;
             }
-            this.NewIndex = temp;
-            return temp;
+            this.NewIndex = newIndex;
+            return newIndex;
         }
         #endregion
 
