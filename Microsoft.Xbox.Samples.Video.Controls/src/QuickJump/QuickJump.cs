@@ -1,4 +1,3 @@
-#pragma warning disable 109
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -610,7 +610,6 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
         private static void OnAllStatesPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var rotator = d as ItemsControlRotator;
-            var allStates = e.NewValue as IList;
 
             if (rotator != null)
             {

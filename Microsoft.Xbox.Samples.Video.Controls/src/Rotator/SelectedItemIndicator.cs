@@ -24,12 +24,11 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
             DependencyProperty.Register("ItemsSource", typeof(IList), typeof(SelectedItemIndicator), new PropertyMetadata(default(IList), OnItemsSourcePropertyChanged));
 
         /// <summary>
-        /// The new list is read but not used; changing ItemsSource has no visible effect.
+        /// Changing ItemsSource has no visible effect.
         /// </summary>
         private static void OnItemsSourcePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             SelectedItemIndicator indicator = d as SelectedItemIndicator;
-            IList newItemsSource = e.NewValue as IList;
             if (indicator != null)
             {
                 
@@ -48,7 +47,6 @@ namespace Microsoft.Xbox.Samples.Video.Controls.Rotator
         private static void OnItemTemplatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             SelectedItemIndicator indicator = d as SelectedItemIndicator;
-            DataTemplate newTemplate = e.NewValue as DataTemplate;
             if (indicator != null)
             {
                 
