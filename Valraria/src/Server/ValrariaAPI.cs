@@ -334,9 +334,9 @@ namespace Valraria.Server
                         {
                             // Only these three status codes are turned into an empty page; any
                             // other failure still reaches the global error handler.
-                            if ((int)webResponse.StatusCode == 404 ||
-                                (int)webResponse.StatusCode == 400 ||
-                                (int)webResponse.StatusCode == 500)
+                            if (webResponse.StatusCode == HttpStatusCode.NotFound ||
+                                webResponse.StatusCode == HttpStatusCode.BadRequest ||
+                                webResponse.StatusCode == HttpStatusCode.InternalServerError)
                             {
                                 // The Valraria servers frequently return a 404 status
                                 // - I have frequently seen this status from the JSON links for the next and prev
@@ -421,7 +421,7 @@ namespace Valraria.Server
                     if (status == WebExceptionStatus.Success || status == WebExceptionStatus.UnknownError)
                     {
                         // Unauthorized name/password - return null with no exception
-                        isInvalidLogin = ((int)webResponse.StatusCode == 401) || ((int)webResponse.StatusCode == 404);
+                        isInvalidLogin = (webResponse.StatusCode == HttpStatusCode.Unauthorized) || (webResponse.StatusCode == HttpStatusCode.NotFound);
                     }
                 }
             }
