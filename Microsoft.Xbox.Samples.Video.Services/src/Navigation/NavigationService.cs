@@ -243,8 +243,8 @@ namespace Microsoft.Xbox.Samples.Video.Services.Navigation
         /// <summary>
         /// Handles a shut down message.
         /// </summary>
-        /// <param name="navigateHomeMessage">The shut down message.</param>
-        private void OnApplicationShutdownMessage(ApplicationShutdownMessage navigateHomeMessage)
+        /// <param name="shutdownMessage">The shut down message.</param>
+        private void OnApplicationShutdownMessage(ApplicationShutdownMessage shutdownMessage)
         {
             this.PerformApplicationShutdown();
         }
